@@ -2,7 +2,6 @@ using System;
 using torneTec.HostCoreServer.AssemblyLoad;
 using torneTec.HostCoreServer.HWSystem.Builder.Interfaces;
 using torneTec.HostCoreServer.HWSystem.Frame;
-using torneTec.HostCoreServer.HWSystem.Hil.DSRL;
 using torneTec.HostCoreServer.HWSystem.Hil.Inventory;
 using torneTec.HostCoreServer.HWSystem.Log;
 using torneTec.HostCoreServer.HWSystem.Messages;

@@ -5,9 +5,7 @@ using System.Text.RegularExpressions;
 using torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Diffs;
 using torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Interfaces;
 using torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Traverse;
-using torneTec.HostCoreServer.HWSystem.Export.Inventory;
 using torneTec.HostCoreServer.HWSystem.Frame;
-using torneTec.HostCoreServer.HWSystem.Data;
 
 namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
 {

@@ -1,14 +1,20 @@
+using System.Collections.Generic;
+
 namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
 {
     public struct ResultElement
     {
+        private List<KeyValuePair<object, object>> differences;
+        private List<string> identical;
+        private List<string> missing;
+        private List<string> added;
+
         /// <summary>
         ///     Returns true if this object contains no informations
         /// </summary>
         public bool IsEmpty
         {
-            // Always true, and the methods below record nothing, so no instance ever holds data.
-            get { return true; }
+            get { return differences == null && identical == null && missing == null && added == null; }
         }
 
         /// <summary>
@@ -16,6 +22,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
         /// </summary>
         public void Difference(object oldValue, object changedValue)
         {
+            (differences = differences ?? new List<KeyValuePair<object, object>>()).Add(new KeyValuePair<object, object>(oldValue, changedValue));
         }
 
         /// <summary>
@@ -23,6 +30,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
         /// </summary>
         public void Identical(string name)
         {
+            (identical = identical ?? new List<string>()).Add(name);
         }
 
         /// <summary>
@@ -30,6 +38,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
         /// </summary>
         public void Missing(string name)
         {
+            (missing = missing ?? new List<string>()).Add(name);
         }
 
         /// <summary>
@@ -37,6 +46,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
         /// </summary>
         public void New(string name)
         {
+            (added = added ?? new List<string>()).Add(name);
         }
     }
 }

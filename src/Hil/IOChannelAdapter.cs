@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using torneTec.HostCoreServer.HWSystem.Frame;
 using torneTec.HostCoreServer.HWSystem.Hil.Interfaces;
-using torneTec.HostCoreServer.HWSystem.Hil.Interfaces.DataStorage;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil
 {

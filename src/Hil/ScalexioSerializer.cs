@@ -40,7 +40,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
             /// </summary>
             public ScalexioSerializerCore(IHWLib hwLib)
             {
-                this.hwLib = hwLib ?? new HWLib.SmartHil.HilHWLib();
+                this.hwLib = hwLib ?? new HWSystem.HWLib.SmartHil.HilHWLib();
             }
 
             public ScalexioSerializerCore()

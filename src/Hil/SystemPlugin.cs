@@ -21,7 +21,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
             // Created by type name at run time, so no compile-time reference to the inventory
             // assembly is needed.
             var inventoryInterface =
-                AssemblyLoader.AssemblyLoader.CreateObject<IInventoryReader>(
+                AssemblyLoad.AssemblyLoader.CreateObject<IInventoryReader>(
                     "torneTec.HostCoreServer.HWSystem.Hil.Inventory.InventoryReader", new object[0]);
             return inventoryInterface;
         }

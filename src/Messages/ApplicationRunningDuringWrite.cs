@@ -1,4 +1,4 @@
-using torneTec.Common.MessageHandler.MessageService;
+using torneTec.Common.MessageHandler;
 
 namespace torneTec.HostCoreServer.HWSystem.Messages
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using torneTec.HostCoreServer.AssemblyLoad;
-using torneTec.HostCoreServer.ExportObjects;
-using torneTec.HostCoreServer.HWSystem.Export.Inventory;
 using torneTec.HostCoreServer.HWSystem.Frame;
 
 namespace torneTec.HostCoreServer.HWSystem.HWLib.SmartHil

@@ -5,7 +5,7 @@ namespace torneTec.HostCoreServer.HWSystem.HWLib.SmartHil
   using System.IO;
   using System.Linq;
   using System.Text.RegularExpressions;
-  using torneTec.Common.Foundation.BasicDataStructureInterfaces;
+  using torneTec.HostCoreServer.AssemblyLoad;
   using torneTec.HostCoreServer.HWSystem.Frame;
   using torneTec.HostCoreServer.HWSystem.Hil.Inventory.Interfaces;
 

@@ -1,4 +1,3 @@
-using torneTec.HostCoreServer.HWSystem.Frame.Checks;
 using HHI = torneTec.HostCoreServer.HWSystem.Hil.Inventory.Resources.TypeATopology;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Checks

@@ -25,7 +25,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Checks
         return new ValidationResult(true);
       }
 
-      ValidationResult switchResult = null;
+      ValidationResult switchResult = new ValidationResult(true);
 
       if (hardwareAccess.IsDeviceLocked())
         switchResult = new ValidationResult(false, new HardwareInUse());

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using torneTec.HostCoreServer.HWSystem.Frame;
 using torneTec.HostCoreServer.HWSystem.Hil.Interfaces;
+using torneTec.Common.MessageHandler;
 using torneTec.HostCoreServer.HWSystem.Messages;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Checks

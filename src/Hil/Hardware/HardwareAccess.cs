@@ -10,6 +10,7 @@ using torneTec.HostCoreServer.HWSystem.Hil.Inventory.Interfaces;
 using torneTec.HostCoreServer.HWSystem.Hil.Plugin;
 using torneTec.HostCoreServer.HWSystem.Hil.Checks;
 using torneTec.HostCoreServer.HWSystem.Hil.Interfaces;
+using torneTec.HostCoreServer.AssemblyLoad;
 using torneTec.HostCoreServer.HardwareDeviceAccess;
 using torneTec.HostCoreServer.HWSystem.Frame;
 using torneTec.HostCoreServer.HWSystem.Frame.Builder;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using torneTec.HostCoreServer.HWSystem.Frame;
-using torneTec.HostCoreServer.HWSystem.Hil.DSRL;
 using torneTec.HostCoreServer.HWSystem.Hil.Inventory;
 using torneTec.HostCoreServer.HWSystem.Hil.Wiring;
 using torneTec.HostCoreServer.HWSystem.Log;

@@ -1,11 +1,6 @@
-using torneTec.HostCoreServer.Connections;
-using torneTec.HostCoreServer.DScpp;
 using torneTec.HostCoreServer.HWSystem.Frame;
 using torneTec.HostCoreServer.HWSystem.Frame.Plugins;
-using torneTec.HostCoreServer.HWSystem.Hil.Tasks;
-using torneTec.HostCoreServer.HWSystem.MessageManager;
-using torneTec.HostCoreServer.HWSystem.MessageManager.FileParser;
-using torneTec.HostCoreServer.ListOperations;
+using System;
 using System.Linq;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
@@ -13,7 +8,6 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 	using torneTec.HostCoreServer.AssemblyLoad;
 	using torneTec.HostCoreServer.HWSystem.Frame.Plugins;
 	using torneTec.HostCoreServer.HWSystem.Hil;
-	using torneTec.HostCoreServer.HWSystem.Hil.Tasks;
 	using torneTec.HostCoreServer.HWSystem.DataStorage;
 
 	/// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using torneTec.HostCoreServer.HWSystem.DataStorage;
 using torneTec.HostCoreServer.HWSystem.Frame;
-using torneTec.HostCoreServer.HWSystem.Frame.Naming;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 {

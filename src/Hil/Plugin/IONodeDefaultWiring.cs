@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using torneTec.HostCoreServer.HWSystem.Export.Inventory;
-using torneTec.HostCoreServer.HWSystem.Export.Task;
 using torneTec.HostCoreServer.HWSystem.Frame;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin

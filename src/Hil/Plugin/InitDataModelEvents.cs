@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using torneTec.Common.Generic;
 using torneTec.HostCoreServer.DataModelActions;
 using torneTec.HostCoreServer.HWSystem.DataStorage;
 using torneTec.HostCoreServer.HWSystem.Frame;
-using torneTec.HostCoreServer.HWSystem.Hil.Plugin.Interfaces;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 {

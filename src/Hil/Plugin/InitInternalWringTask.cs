@@ -4,7 +4,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using torneTec.HostCoreServer.HWSystem.DataStorage;
 using torneTec.HostCoreServer.HWSystem.Frame;
-using torneTec.HostCoreServer.HWSystem.Frame.Naming;
 using torneTec.HostCoreServer.HWSystem.Hil.Inventory.Interfaces;
 using torneTec.HostCoreServer.HWSystem.Log;
 
@@ -77,7 +76,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
         /// </summary>
         static IEnumerable<string> GetWiringFilenames()
         {
-            var wiringPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WiringDirectory);
+            var wiringPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WiringDirectory.Replace('\\', Path.DirectorySeparatorChar));
 
             if (Directory.Exists(wiringPath)){
                 return Directory.GetFiles(wiringPath, WiringFilter);
@@ -205,6 +204,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             using (TextReader reader = new StreamReader(wiringFile)){
                 var wiring = reader.ReadToEnd();
                 ((IUpdateInventory)save).Update("InternalWiring", wiring);
+                result = true;
                 var hilValue = wiringValue.HardwareDescription as IHilHardwareDescription;
                 if (null != hilValue){
                     hilValue.Value = wiring;
@@ -216,8 +216,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                     Logger.Warn("Cannot write wiring information");
                 }
             }
-            // Stays false on every path, so the routing rebuild in ValueModified does not follow
-            // from this call.
+            // True once the inventory holds the new harness, so ValueModified rebuilds the routing.
             return result;
         }
     }

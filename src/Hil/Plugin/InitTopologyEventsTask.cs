@@ -5,7 +5,6 @@ using torneTec.HostCoreServer.HWSystem.Frame;
 using torneTec.HostCoreServer.HWSystem.Frame.Builder;
 using torneTec.HostCoreServer.AssemblyLoad;
 using torneTec.HostCoreServer.HWSystem.Frame.Plugins;
-using torneTec.HostCoreServer.HWSystem.Data;
 using torneTec.HostCoreServer.HWSystem.Hil.Constraint;
 using torneTec.HostCoreServer.HWSystem.Hil.Checks;
 using torneTec.HostCoreServer.HWSystem.Hil.Interfaces;

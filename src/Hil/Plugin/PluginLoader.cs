@@ -54,6 +54,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                     result.Add(new UndoRoutingTask());
                     result.Add(new UpdateEditingTask());
                     result.Add(new ActorChannelTask());
+                    result.Add(new IONodeDefaultWiring());
                     break;
                 case "AngleUnit":
                     result.Add(new AngleUnitUpdateTask());

@@ -1,6 +1,5 @@
 using torneTec.HostCoreServer.HWSystem.DataStorage;
 using torneTec.HostCoreServer.HWSystem.Frame;
-using torneTec.HostCoreServer.HWSystem.Frame.Naming;
 using torneTec.HostCoreServer.HWSystem.Log;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin

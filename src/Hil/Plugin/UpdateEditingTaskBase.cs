@@ -1,7 +1,4 @@
-using torneTec.Common.Generic;
-using torneTec.HostCoreServer.HWSystem.Hil.Download.Callbacks;
 using torneTec.HostCoreServer.HWSystem.Hil.Download.Interfaces;
-using torneTec.HostCoreServer.HWSystem.Hil.Plugin.Interfaces;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 {

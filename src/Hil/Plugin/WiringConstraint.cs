@@ -1,5 +1,4 @@
 using torneTec.HostCoreServer.HWSystem.Frame;
-using torneTec.HostCoreServer.HWSystem.Frame.Naming;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 {

@@ -90,7 +90,9 @@ public static class Program
         var handle = Host.Connect(device);
         var topology = (ITopology)handle.Device;
         var element = topology.GetElements().First(e => e.Name == objectName);
-        Console.WriteLine("Set {0} {1} = {2}: {3}", objectName, path, value, element.Properties.GetValue(path).SetValue(value) ? "taken" : "refused");
+        var property = element.Properties.GetValue(path);
+        var typed = property.Value == null ? value : Convert.ChangeType(value, property.Value.GetType(), System.Globalization.CultureInfo.InvariantCulture);
+        Console.WriteLine("Set {0} {1} = {2}: {3}", objectName, path, value, property.SetValue(typed) ? "taken" : "refused");
         Print(topology);
         PrintDevice(handle);
     }

@@ -257,6 +257,10 @@ namespace torneTec.HostCoreServer.HWSystem.Serialization
                 {
                     item.SetAttribute("Unit", value.Unit);
                 }
+                if (value.Value != null && !(value.Value is string))
+                {
+                    item.SetAttribute("Type", value.Value.GetType().FullName);
+                }
                 item.InnerText = Convert.ToString(value.Value, CultureInfo.InvariantCulture);
             }
             foreach (var child in node.Nodes)
@@ -278,7 +282,9 @@ namespace torneTec.HostCoreServer.HWSystem.Serialization
                 }
                 else
                 {
-                    properties.AddOrUpdateValue(itemPath, item.InnerText, item.HasAttribute("Unit") ? item.GetAttribute("Unit") : null);
+                    var type = item.HasAttribute("Type") ? Type.GetType(item.GetAttribute("Type")) : typeof(string);
+                    properties.AddOrUpdateValue(itemPath, Convert.ChangeType(item.InnerText, type, CultureInfo.InvariantCulture),
+                        item.HasAttribute("Unit") ? item.GetAttribute("Unit") : null);
                 }
             }
         }

@@ -104,7 +104,24 @@ namespace torneTec.HostCoreServer.HardwareDeviceAccess
             return memory;
         }
 
-        public object ReadParameterValue(string address) => Find(address)?.InnerText;
+        /// <summary>The committed value, of the parameter's data type.</summary>
+        public object ReadParameterValue(string address)
+        {
+            var value = Find(address);
+            Type type;
+            if (value == null || !DataTypes.TryGetValue(((XmlElement)value.ParentNode).GetAttribute("TYPE"), out type))
+            {
+                return value?.InnerText;
+            }
+            return Convert.ChangeType(value.InnerText, type, CultureInfo.InvariantCulture);
+        }
+
+        private static readonly Dictionary<string, Type> DataTypes = new Dictionary<string, Type>
+        {
+            { "Int8", typeof(byte) }, { "Int16", typeof(short) }, { "Int32", typeof(int) }, { "UInt8", typeof(byte) },
+            { "UInt16", typeof(ushort) }, { "UInt32", typeof(uint) }, { "Long64", typeof(long) }, { "ULong64", typeof(ulong) },
+            { "Float32", typeof(float) }, { "Float64", typeof(double) }
+        };
 
         public void WriteParameterValue(IInventorySession session, IHimAccessRestrictionHandle restriction, string address, object value)
         {

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using torneTec.HostCoreServer.AssemblyLoad;
@@ -21,13 +23,13 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Inventory
     /// </summary>
     public class InventoryReader : IInventoryReader
     {
-        private const string System = "SmartHil";
+        private const string SystemName = "SmartHil";
         private const string DefaultRackName = "Rack1";
         private const string DefaultUnitName = "Unit{0}";
 
         public ITopology CreateTopology(IHimDeviceHandle deviceHandle)
         {
-            return Read(deviceHandle.InventoryControl.ReadMemory().DocumentElement, System);
+            return Read(deviceHandle.InventoryControl.ReadMemory().DocumentElement, SystemName);
         }
 
         public IEnumerable<IHardwareObject> CreateHardwareObjects(string filename)
@@ -35,27 +37,32 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Inventory
             var doc = new XmlDocument();
             doc.Load(filename);
             var inventory = doc.DocumentElement.Name == "INVENTORY" ? doc.DocumentElement : doc.DocumentElement["INVENTORY"];
-            return Read(inventory, filename).GetElements().Where(x => x.ModulePosition.ModuleType != "System" && x.ModulePosition.ModuleType != "Rack");
+            return Read(inventory, filename).GetElements().Where(x => !new[] { "System", "Rack", "Unit" }.Contains(x.ModulePosition.ModuleType));
         }
 
         private static ITopology Read(XmlElement inventory, string name)
         {
-            var topology = new Topology(name, System);
+            var topology = new Topology(name, SystemName);
             var builder = AssemblyLoader.CreateObject<ITopologyBuilder>();
             builder.SetTopology(topology);
-            builder.CreateHardwareObject(System, new SmartHilId(1, 0, 0, 0, 0, 0, "System", 0), null);
+            builder.CreateHardwareObject(SystemName, new SmartHilId(1, 0, 0, 0, 0, 0, "System", 0) { RackId = string.Empty, UnitId = string.Empty }, null);
+            var racks = new List<string>();
             foreach (var unit in Children(inventory, "UNIT"))
             {
-                ReadUnit(builder, unit);
+                ReadUnit(builder, unit, racks);
             }
-            foreach (var rackId in topology.GetElements("Unit").Select(x => ((SmartHilId)x.ModulePosition).RackId).Distinct().ToList())
+            foreach (var rackId in racks)
             {
                 InventoryHelpers.CreateRack(builder, rackId);
             }
             return topology;
         }
 
-        private static void ReadUnit(ITopologyBuilder builder, XmlElement unit)
+        /// <summary>
+        /// Reads one unit; its objects carry the number of its rack, counted in the order in
+        /// which the units name their racks.
+        /// </summary>
+        private static void ReadUnit(ITopologyBuilder builder, XmlElement unit, IList<string> racks)
         {
             var layer = Number(unit, "INDEX");
             var address = "INVENTORY/UNIT[" + layer + "]";
@@ -77,13 +84,18 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Inventory
             var rackId = DefaultName(modules.Select(m => m.Properties), "RACKNAME", DefaultRackName);
             var unitId = DefaultName(modules.Select(m => m.Properties), "UNITNAME", string.Format(DefaultUnitName, layer));
             var router = unit.HasAttribute("ROUTER") ? Number(unit, "ROUTER") : 0;
+            if (!racks.Contains(rackId))
+            {
+                racks.Add(rackId);
+            }
+            var rack = (uint)racks.IndexOf(rackId) + 1;
 
             builder.CreateHardwareObject(unit.GetAttribute("NAME"),
-                new SmartHilId(1, 0, layer, 0, 0, Number(unit, "DSNUMBER"), "Unit", 0, router) { RackId = rackId, UnitId = unitId }, unitProperties);
+                new SmartHilId(1, rack, layer, 0, 0, Number(unit, "DSNUMBER"), "Unit", 0, router) { RackId = rackId, UnitId = unitId }, unitProperties);
             foreach (var module in modules)
             {
                 var type = module.Element.GetAttribute("TYPE");
-                var position = new SmartHilId(1, 0, layer, 0, Number(module.Element, "SLOT"), Number(module.Element, "DSNUMBER"), type, 0, router)
+                var position = new SmartHilId(1, rack, layer, 0, Number(module.Element, "SLOT"), Number(module.Element, "DSNUMBER"), type, 0, router)
                 {
                     RackId = rackId,
                     UnitId = unitId
@@ -147,7 +159,8 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Inventory
                     default:
                         if (value != null)
                         {
-                            properties.AddOrUpdateValue(path + child.Name, value.InnerText).HardwareDescription = Describe(child, childAddress, commit, value.InnerText);
+                            var description = Describe(child, childAddress, commit, value.InnerText);
+                            properties.AddOrUpdateValue(path + child.Name, Typed(value.InnerText, description.DataType)).HardwareDescription = description;
                         }
                         else
                         {
@@ -163,6 +176,36 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Inventory
             return new HilHardwareDescription(address, parameter.HasAttribute("COMMIT") ? parameter.GetAttribute("COMMIT") : commit,
                 parameter.HasAttribute("TYPE") ? parameter.GetAttribute("TYPE") : "String", value, parameter.GetAttribute("GENERIC") == "1");
         }
+
+        /// <summary>
+        /// The parameter's text as a value of its data type; text that does not convert stays text.
+        /// </summary>
+        private static object Typed(string text, string dataType)
+        {
+            Type type;
+            try
+            {
+                return DataTypes.TryGetValue(dataType, out type) ? Convert.ChangeType(text, type, CultureInfo.InvariantCulture) : text;
+            }
+            catch (FormatException)
+            {
+                return text;
+            }
+        }
+
+        private static readonly Dictionary<string, Type> DataTypes = new Dictionary<string, Type>
+        {
+            { "Int8", typeof(byte) },
+            { "Int16", typeof(short) },
+            { "Int32", typeof(int) },
+            { "UInt8", typeof(byte) },
+            { "UInt16", typeof(ushort) },
+            { "UInt32", typeof(uint) },
+            { "Long64", typeof(long) },
+            { "ULong64", typeof(ulong) },
+            { "Float32", typeof(float) },
+            { "Float64", typeof(double) }
+        };
 
         private static void ReadSignals(ITopologyBuilder builder, IIONode node, XmlElement module)
         {

@@ -115,7 +115,7 @@ namespace torneTec.HostCoreServer.HWSystem.Frame
             foreach (var validator in validators.ToList())
             {
                 var result = validator.Check(new[] { change });
-                if (result != null && !result.Success)
+                if (!result.Success)
                 {
                     foreach (var message in result.Messages)
                     {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using torneTec.Common.MessageHandler;
 using torneTec.HostCoreServer.DeviceListProvider;
+using torneTec.HostCoreServer.HWSystem.CompatibilityCheck;
 using torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Traverse;
 using torneTec.HostCoreServer.HWSystem.Hil.Download.Interfaces;
 using Xunit;
@@ -119,5 +120,19 @@ public class CheckTests
         // Each file's text is its own string instance: equal addresses are no change.
         Assert.Null(Diff("load", "1,3,2"));
         Assert.DoesNotContain(((IBoardResult)Diff("load", "1,3,1").Children.Single()).Channels.Single().Changed, c => c.Name == "IOCNET Address");
+    }
+
+    [Fact]
+    public void AResultElementIsEmptyOnlyWhileItHoldsNothing()
+    {
+        ResultElement difference = new ResultElement(), identical = new ResultElement(), missing = new ResultElement(), added = new ResultElement();
+        Assert.True(difference.IsEmpty);
+
+        difference.Difference(1, 2);
+        identical.Identical("a");
+        missing.Missing("b");
+        added.New("c");
+
+        Assert.False(difference.IsEmpty || identical.IsEmpty || missing.IsEmpty || added.IsEmpty);
     }
 }

@@ -43,7 +43,7 @@ public class TreeTests
     }
 
     [Fact]
-    public void BdhPutsUnitsBelowTheRackOfTheirRackIdAndSortsModulesBySlot()
+    public void UnitsHangBelowTheRackOfTheirRackIdAndBdhSortsModulesBySlot()
     {
         var info = Info("tree.xml");
         ((SmartHilId)info.Modules.Single(m => m.ModuleType == "Unit" && m.Layer == 2)).RackId = "RackB";
@@ -51,6 +51,8 @@ public class TreeTests
         Assert.Equal("System,-Rack,--Unit U1,---IocNetRouter U1,---IONode U1 2,----IOChannel 2.1,---IONode U1 4,----IOChannel 4.1,"
             + "-Rack,--Unit U2,---IocNetRouter U2,---IONode U2 3,----IOChannel 3.1,--Unit U3,---IocNetRouter U3,---IONode U3 3,----IOChannel 3.1",
             Tree(Host.Comparer("SmartHil", "BDH"), info));
+        // The flat views link units to racks by rack id too.
+        Assert.Contains(",-Rack,--Unit U2,", Tree(Host.Comparer("SmartHil", "HardwareFlat"), info));
     }
 
     [Fact]

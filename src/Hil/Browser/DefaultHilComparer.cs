@@ -8,7 +8,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
     /// resource.
     /// </summary>
     [ModulePositionCompare(System = "SmartHil", Context = "HardwareFlat")]
-    public class DefaultHilComparer : ModulePositionCompare
+    public class DefaultHilComparer : HilComparer
     {
         public DefaultHilComparer() : base(Resource1.HilHardware)
         {

@@ -9,7 +9,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
   /// resource.
   /// </summary>
   [ModulePositionCompare(System = "SmartHil2510", Context = "HardwareFlat")]
-  public class Ds2510HilComparer : ModulePositionCompare
+  public class Ds2510HilComparer : HilComparer
   {
     public Ds2510HilComparer() : base(Resource1.HilHardware2510)
     {

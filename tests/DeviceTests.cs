@@ -67,6 +67,29 @@ public class DeviceTests
         Assert.Equal("1,3,1", handle.ReadParameterValue("INVENTORY/UNIT[1]/MODULE[3]/COMPONENT[0]/CHANNEL[1]/IOCNET_ADDRESS"));
     }
 
+    [Fact]
+    public void NothingIsWrittenWhenTheDeviceAlreadyHoldsTheChangedValue()
+    {
+        var file = Path.GetTempFileName();
+        File.Copy(TestData.File("device.xml"), file, true);
+        var handle = new DeviceHandle(file);
+        new SystemPlugin(handle);
+        const string address = "INVENTORY/UNIT[1]/MODULE[3]/COMPONENT[0]/CHANNEL[1]/INTERNAL_LOAD";
+        using (var restriction = handle.CreateAccessRestrictionHandle())
+        {
+            restriction.SetLevel(HimAccessRestrictionLevelCn.DefaultNames);
+            var session = handle.CreateSession();
+            handle.WriteParameterValue(session, restriction, address, 1u);
+            handle.ApplyParameter(session, restriction, address);
+        }
+        var stamp = File.GetLastWriteTimeUtc(file).AddDays(-1);
+        File.SetLastWriteTimeUtc(file, stamp);
+
+        Assert.True(Topology(handle).Element("DS2601 Slot 3").Properties.GetValue(@"Component 0\Channel 1\INTERNAL_LOAD").SetValue(1u));
+
+        Assert.Equal(stamp, File.GetLastWriteTimeUtc(file));
+    }
+
     [Theory]
     [InlineData("Router 1", "UNITNAME", "", "The Unit name must not be empty.")]
     [InlineData("Router 1", "RACKNAME", "", "The Rack name must not be empty.")]

@@ -126,13 +126,21 @@ namespace torneTec.HostCoreServer.HWSystem.Frame
         /// Asks the plug-in loader registered for the system for the object's tasks, fills their
         /// parameters and executes those with the given full name.
         /// </summary>
+        /// <summary>The plug-in loader found for each system name, so that the loaded assemblies are searched once.</summary>
+        private static readonly Dictionary<string, Type> LoaderTypes = new Dictionary<string, Type>();
+
         internal static void RunTasks(HardwareObject element, string name)
         {
             var system = (element.HWTopology as Topology)?.System ?? element.ModulePosition.Type;
-            var loaderType = AssemblyLoader.FindTypes<PluginLoaderAttribute>(a => a.Name == system).FirstOrDefault();
-            if (loaderType == null)
+            Type loaderType;
+            if (!LoaderTypes.TryGetValue(system, out loaderType))
             {
-                return;
+                loaderType = AssemblyLoader.FindTypes<PluginLoaderAttribute>(a => a.Name == system).FirstOrDefault();
+                if (loaderType == null)
+                {
+                    return;
+                }
+                LoaderTypes[system] = loaderType;
             }
             var loader = (IPluginLoader)Activator.CreateInstance(loaderType);
             var broker = (element.HWTopology as Topology)?.broker;

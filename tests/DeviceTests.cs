@@ -12,8 +12,6 @@ using Xunit;
 
 public class DeviceTests
 {
-    private static string DeviceValue(DeviceHandle handle, string address) => (string)handle.ReadMemory().SelectSingleNode(address.Replace("[", "[@INDEX='").Replace("]", "']") + "/VALUE").InnerText;
-
     private static ITopology Topology(DeviceHandle handle) => (ITopology)handle.Device;
 
     [Fact]
@@ -26,9 +24,9 @@ public class DeviceTests
         var unit = (SmartHilId)topology.Element("Unit 2").ModulePosition;
         Assert.Equal(new object[] { "Rack1", "Unit2", 1u }, new object[] { unit.RackId, unit.UnitId, unit.Router });
         Assert.Equal(new[] { "RackA", "Rack1" }, topology.GetElements("Rack").Select(r => ((SmartHilId)r.ModulePosition).RackId));
-        Assert.Equal("Unit2", DeviceValue(handle, "INVENTORY/UNIT[2]/MODULE[0]/UNITNAME"));
-        Assert.Equal("Rack1", DeviceValue(handle, "INVENTORY/UNIT[2]/MODULE[0]/RACKNAME"));
-        Assert.Equal("Alpha", DeviceValue(handle, "INVENTORY/UNIT[1]/MODULE[0]/UNITNAME"));
+        Assert.Equal("Unit2", handle.ReadParameterValue("INVENTORY/UNIT[2]/MODULE[0]/UNITNAME"));
+        Assert.Equal("Rack1", handle.ReadParameterValue("INVENTORY/UNIT[2]/MODULE[0]/RACKNAME"));
+        Assert.Equal("Alpha", handle.ReadParameterValue("INVENTORY/UNIT[1]/MODULE[0]/UNITNAME"));
     }
 
     [Fact]
@@ -41,7 +39,7 @@ public class DeviceTests
         DeviceHandle locked = null;
         messages = TestData.Messages(() => locked = Host.Connect(TestData.File("device-locked.xml")));
         Assert.Equal(new[] { Message.DefaultNamesPlatformLocked }, messages);
-        Assert.Equal("", DeviceValue(locked, "INVENTORY/UNIT[2]/MODULE[0]/UNITNAME"));
+        Assert.Equal("", locked.ReadParameterValue("INVENTORY/UNIT[2]/MODULE[0]/UNITNAME"));
 
         var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
         var file = Path.Combine(folder.FullName, "device.xml");
@@ -171,7 +169,7 @@ public class DeviceTests
         Assert.True(node.Properties.GetValue(@"Wiring\InternalWiring").SetValue("Lab"));
 
         Assert.StartsWith("#Name: Lab", (string)node.GetInventoryData("InternalWiring"));
-        Assert.StartsWith("#Name: Lab", DeviceValue(handle, "INVENTORY/UNIT[1]/MODULE[3]/INTERNALWIRING"));
+        Assert.StartsWith("#Name: Lab", (string)handle.ReadParameterValue("INVENTORY/UNIT[1]/MODULE[3]/INTERNALWIRING"));
         Assert.Equal(new[] { "Ch1_High>L21", "Ch1_Low>L22", "Ch2_High>L23", "Ch2_Low>L24" }, node.Pins());
         Assert.Equal(new[] { "Out1>L31", "Out2>L32" }, Topology(handle).Element("DS2907 Slot 5").Pins());
     }

@@ -83,7 +83,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Inventory
             // A rack or unit that the device leaves unnamed gets a default name.
             var rackId = DefaultName(modules.Select(m => m.Properties), "RACKNAME", DefaultRackName);
             var unitId = DefaultName(modules.Select(m => m.Properties), "UNITNAME", string.Format(DefaultUnitName, layer));
-            var router = unit.HasAttribute("ROUTER") ? Number(unit, "ROUTER") : 0;
+            var router = Number(unit, "ROUTER");
             if (!racks.Contains(rackId))
             {
                 racks.Add(rackId);

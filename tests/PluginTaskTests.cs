@@ -37,6 +37,7 @@ public class PluginTaskTests
         Assert.Equal("", topology.Value("IONode2601", @"MetaInformation\Translator\TranslationDomain"));
         Assert.Equal("DS2690", topology.Value("AngleUnit2690", @"MetaInformation\Translator\TranslationDomain"));
         Assert.Equal("DS2690", topology.Value("AngleUnit2690", @"MetaInformation\Translator\ResourceFiles\ResourceFileDS2690"));
+        Assert.Equal("DS2690AngleUnit", topology.Value("AngleUnit2690", @"MetaInformation\Translator\ResourceFiles\ResourceFileDS2690AngleUnit"));
         Assert.Equal("TypeATopology", topology.Value("AngleUnit2690", @"MetaInformation\Translator\ResourceFiles\ResourceFile"));
     }
 
@@ -134,6 +135,33 @@ public class PluginTaskTests
         }
         Assert.Equal(6u, angle.Properties.GetValue("CHANNEL_NUMBER").Value);
         Assert.Equal("Ch1_High>S4P1", board.Pins()[0]);
+
+        // Boards with only the current or only the legacy address path get every channel set.
+        var current = new[] { @"Component 0\Channel 1\IOCNET_ADDRESS", @"Component 0\Channel 2\IOCNET_ADDRESS" };
+        var legacy = new[] { @"Component 0\Channel 1\IOCNET\IOCNET_ADDRESS", @"Component 0\Channel 2\IOCNET\IOCNET_ADDRESS" };
+        var edited = Build(("IONode", 3, 2621, null, current), ("IONode", 4, 2642, null, legacy));
+        ((IRunTask)edited.Element("IONode2621")).Run("Editing.Update");
+        ((IRunTask)edited.Element("IONode2642")).Run("Editing.Update");
+        Assert.All(current, path => Assert.Equal("0,{0},0", edited.Value("IONode2621", path)));
+        Assert.All(legacy, path => Assert.Equal("0,{0},0", edited.Value("IONode2642", path)));
+    }
+
+    [Fact]
+    public void NameChangesOfARouterListedBeforeItsUnitOrOnALayerWithoutUnit()
+    {
+        var system = ("System", 0u, 0u, (Dictionary<string, object>)null, new string[0]);
+        var router = ("IocNetRouter", 0u, 2551u, (Dictionary<string, object>)null, new[] { "RACKNAME", "UNITNAME" });
+        var topology = Build(system, router, ("Unit", 0, 3, null, new string[0]));
+        topology.InitializeStructure();
+
+        Assert.True(topology.Element("IocNetRouter2551").Properties.GetValue("UNITNAME").SetValue("V"));
+        Assert.Equal("V", topology.Value("IocNetRouter2551", "UNITNAME"));
+        Assert.All(new[] { "IocNetRouter2551", "Unit3" }, name => Assert.Equal("V", ((SmartHilId)topology.Element(name).ModulePosition).UnitId));
+
+        var alone = Build(system, ("Rack", 0, 0, null, new string[0]), router);
+        alone.InitializeStructure();
+        Assert.True(alone.Element("IocNetRouter2551").Properties.GetValue("RACKNAME").SetValue("R2"));
+        Assert.Equal("R2", alone.Value("IocNetRouter2551", "RACKNAME"));
     }
 
     [Fact]

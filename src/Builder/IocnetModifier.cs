@@ -14,8 +14,8 @@ namespace torneTec.HostCoreServer.HWSystem.Builder
         private const string ChannelPathPattern = "Component 0\\Channel {0}\\IOCNET_ADDRESS";
 
         /// <summary>
-        /// Walks channels 1, 2, 3 and so on. It stops at the first channel missing either the
-        /// current or the legacy path, so a gap in numbering ends the scan.
+        /// Walks channels 1, 2, 3 and so on. It stops at the first channel that has neither the
+        /// current nor the legacy path, so a gap in numbering ends the scan.
         /// </summary>
         public void Modify(IHardwareObject obj)
         {
@@ -25,14 +25,11 @@ namespace torneTec.HostCoreServer.HWSystem.Builder
                 var iocnet = BuildIoCnetAddress();
                 // For channel 2 this yields "Component 0\Channel 2\IOCNET_ADDRESS".
                 var path = String.Format(ChannelPathPattern, channel);
-                if (!SetIoCnet(obj, path, iocnet))
-                {
-                    break;
-                }
+                var found = SetIoCnet(obj, path, iocnet);
                 var legacyPath = String.Format(LegacyChannelPathPattern, channel);
-                // The legacy path is set only after the current path has been set, so a channel
-                // that has only the current path still gets updated before the loop ends.
-                if (!SetIoCnet(obj, legacyPath, iocnet))
+                // Both paths are set where they exist, so a channel that has only one of them is
+                // updated too.
+                if (!SetIoCnet(obj, legacyPath, iocnet) && !found)
                 {
                     break;
                 }

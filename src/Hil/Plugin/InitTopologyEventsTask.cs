@@ -141,7 +141,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                                         id.Id.UnitId = (string)(object)((KeyValuePair<IValue, object>)valuePair).Key.Value;
                                         if (id.Element.Properties.Contains("UNITNAME"))
                                         {
-                                            id.Element.Properties.GetValue("UNITNAME").SetValue(item.UnitId);
+                                            id.Element.Properties.GetValue("UNITNAME").SetValue(id.Id.UnitId);
                                         }
                                     }
                             }
@@ -171,11 +171,11 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                     .FirstOrDefault();
 
                 // The Rack element that shares the rack id of the unit on the router's layer is
-                // renamed to the new rack id.
+                // renamed to the new rack id; without such a unit no rack is renamed.
                 var item = this.topology.GetElements("Rack")
                     .Select(x => x.ModulePosition)
                     .OfType<SmartHilId>()
-                    .Where(r => r.RackId == uni.RackId)
+                    .Where(r => uni != null && r.RackId == uni.RackId)
                     .FirstOrDefault();
                 if (item != null)
                 {

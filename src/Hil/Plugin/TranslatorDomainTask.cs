@@ -62,9 +62,9 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             // DS number 0 writes only the common resource file entry.
             if(dsNumber != 0)
             {
-            properties.AddOrUpdateValue(ResourceFiles + string.Format("\\ResourceFileDS{0}",dsNumber), string.Format("DS{0}{1}",dsNumber,this.type));
-            // Writes to the same key as the previous line, so "DS{n}" replaces "DS{n}{type}"; e.g.
-            // dsNumber 5 ends with ResourceFileDS5 = "DS5".
+            properties.AddOrUpdateValue(ResourceFiles + string.Format("\\ResourceFileDS{0}{1}",dsNumber,this.type), string.Format("DS{0}{1}",dsNumber,this.type));
+            // The type-specific file and the common DS file each have their own key; e.g.
+            // dsNumber 5 of type "IONode" gives ResourceFileDS5IONode = "DS5IONode" and ResourceFileDS5 = "DS5".
             properties.AddOrUpdateValue(ResourceFiles + string.Format("\\ResourceFileDS{0}", dsNumber), string.Format("DS{0}", dsNumber));
             }
             properties.AddOrUpdateValue("MetaInformation\\Translator\\ResourceFiles\\ResourceFile", RescourceName);

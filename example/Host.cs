@@ -49,7 +49,7 @@ public static class Host
         File.Copy(device, copy);
         var handle = new DeviceHandle(copy);
         new SystemPlugin(handle);
-        var topology = (ITopology)handle.Device;
+        var topology = (ITopology)handle.Device ?? throw new InvalidOperationException("The plug-in built no topology for " + device);
         ((HardwareAccess)topology.HardwareAccess).Sync();
         return handle;
     }

@@ -52,6 +52,19 @@ public class DeviceTests
     }
 
     [Fact]
+    public void ADeviceWhoseInventoryCannotBeReadIsReportedAndGetsNoTopology()
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllText(path, "<DEVICE LOCKED=\"0\" />");
+        var handle = new DeviceHandle(path);
+
+        var messages = TestData.Messages(() => new SystemPlugin(handle));
+
+        Assert.Single(messages);
+        Assert.Null(handle.Device);
+    }
+
+    [Fact]
     public void AValidChangeIsWrittenToTheDeviceConvertedToItsDataType()
     {
         var handle = Host.Connect(TestData.File("device.xml"));
@@ -60,6 +73,15 @@ public class DeviceTests
         Assert.True(value.SetValue("20.5"));
 
         Assert.Equal(20.5, handle.ReadParameterValue("INVENTORY/UNIT[1]/MODULE[5]/COMPONENT[0]/CHANNEL[1]/HARDWARE/CUSTOM_POWER_SUPPLY/PS_VOLTAGE_MAX"));
+        // Int8 is signed.
+        var doc = new XmlDocument();
+        doc.Load(TestData.File("device.xml"));
+        ((XmlElement)doc.SelectSingleNode("//MODULE[@NAME='DS2601 Slot 3']/COMPONENT/CHANNEL[@INDEX='1']/INTERNAL_LOAD")).SetAttribute("TYPE", "Int8");
+        var path = Path.GetTempFileName();
+        doc.Save(path);
+        var signed = Host.Connect(path);
+        Assert.True(Topology(signed).Element("DS2601 Slot 3").Properties.GetValue(@"Component 0\Channel 1\INTERNAL_LOAD").SetValue(-5));
+        Assert.Equal((sbyte)-5, signed.ReadParameterValue("INVENTORY/UNIT[1]/MODULE[3]/COMPONENT[0]/CHANNEL[1]/INTERNAL_LOAD"));
         // A value without generic hardware access is not written.
         Assert.True(Topology(handle).Element("DS2601 Slot 3").Properties.GetValue(@"Component 0\Channel 1\IOCNET_ADDRESS").SetValue("9,9,9"));
         Assert.Equal("1,3,1", handle.ReadParameterValue("INVENTORY/UNIT[1]/MODULE[3]/COMPONENT[0]/CHANNEL[1]/IOCNET_ADDRESS"));

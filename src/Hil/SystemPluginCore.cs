@@ -3,6 +3,7 @@ using torneTec.HostCoreServer.HWSystem.Frame;
 using torneTec.HostCoreServer.HWSystem.Hil.Hardware;
 using torneTec.HostCoreServer.HWSystem.Hil.Inventory.Interfaces;
 using torneTec.HostCoreServer.HardwareDeviceAccess;
+using torneTec.HostCoreServer.HWSystem.Messages;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil 
 {
@@ -14,8 +15,8 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
         {
             this.deviceHandle = deviceHandle;
 
-            // Any exception is swallowed, so the device can remain unset when topology
-            // construction fails.
+            // Any exception is reported as an error message, and the device remains unset when
+            // topology construction fails.
             try
             {
                 ITopology topology = null;
@@ -33,8 +34,9 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
                 // Without a reader the device is set to null.
                 deviceHandle.Device = topology;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessageFactory.MessageManager.Submit(new ErrorMessage(e.Message));
             }
         }
 

@@ -118,7 +118,7 @@ namespace torneTec.HostCoreServer.HardwareDeviceAccess
 
         private static readonly Dictionary<string, Type> DataTypes = new Dictionary<string, Type>
         {
-            { "Int8", typeof(byte) }, { "Int16", typeof(short) }, { "Int32", typeof(int) }, { "UInt8", typeof(byte) },
+            { "Int8", typeof(sbyte) }, { "Int16", typeof(short) }, { "Int32", typeof(int) }, { "UInt8", typeof(byte) },
             { "UInt16", typeof(ushort) }, { "UInt32", typeof(uint) }, { "Long64", typeof(long) }, { "ULong64", typeof(ulong) },
             { "Float32", typeof(float) }, { "Float64", typeof(double) }
         };

@@ -280,7 +280,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 			switch (type)
 			{
 				case "Int8":
-					result = Convert.ToByte(o);
+					result = Convert.ToSByte(o);
 					break;
 
 				case "Int16":

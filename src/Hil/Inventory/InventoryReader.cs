@@ -195,7 +195,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Inventory
 
         private static readonly Dictionary<string, Type> DataTypes = new Dictionary<string, Type>
         {
-            { "Int8", typeof(byte) },
+            { "Int8", typeof(sbyte) },
             { "Int16", typeof(short) },
             { "Int32", typeof(int) },
             { "UInt8", typeof(byte) },

@@ -63,6 +63,9 @@ public class TreeTests
 
         Assert.Equal(new[] { "IOChannel 4.1", "System", "IONode U1 4", "Unit U1", "Rack", "System" },
             Host.Comparer("SmartHil", "BDH").GetCompleteTreePart(channel, info).Select(Name));
+        // A unit given as a plain position has no rack id to climb by.
+        Assert.Equal(new[] { "Unit 4", "System" },
+            Host.Comparer("SmartHil", "BDH").GetCompleteTreePart(new ModulePosition(1, 1, 1, 0, 4, 0, "Unit"), info).Select(Name));
     }
 
     [Fact]

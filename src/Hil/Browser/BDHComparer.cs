@@ -96,6 +96,9 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 						).FirstOrDefault();
 					break;
 				case UNIT:
+					// Without a SmartHilId there is no RackId to match, so the walk stops.
+					if (id == null)
+						break;
 					result = info.Modules.OfType<SmartHilId>().Where(module =>
 						((ModulePosition)module).ModuleType == RACK
 							&& ((ModulePosition)module).System == child.System && module.RackId == ((SmartHilId)child).RackId)

@@ -49,8 +49,8 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 		/// <see cref="parent"/></param>
 		protected override bool IsRealParent(ModulePosition parent, ModulePosition module)
 		{
-			if (parent.ModuleType == UNIT
-				&& module.ModuleType == RACK)
+			if (parent.ModuleType == RACK
+				&& module.ModuleType == UNIT)
 			{
 				SmartHilId parentId = parent as SmartHilId;
 				SmartHilId moduleId = module as SmartHilId;

@@ -20,11 +20,13 @@ namespace torneTec.HostCoreServer.HWSystem.HWLib
             {
                 objects = new Dictionary<uint, IHardwareObject>();
                 var assembly = Assembly.GetAssembly(typeof (HtfLoad));
-                var str = assembly.GetManifestResourceStream(LibraryHtf);
-                // If the resource is absent, the result is an empty list rather than an error.
-                if (null != str)
+                using (var str = assembly.GetManifestResourceStream(LibraryHtf))
                 {
-                    this.Deserialize(str);
+                    // If the resource is absent, the result is an empty list rather than an error.
+                    if (null != str)
+                    {
+                        this.Deserialize(str);
+                    }
                 }
             }
             // Returns a new list each time, so callers cannot change the cache.

@@ -273,7 +273,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 		/// with the invariant culture, so a string like "1.5" parses the same on every system
 		/// locale.
 		/// </summary>
-		static object ConvertType(object o, string type)
+		internal static object ConvertType(object o, string type)
 		{
 			object result;
 

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Xml;
 using torneTec.HostCoreServer.AssemblyLoad;
 using torneTec.HostCoreServer.HardwareDeviceAccess;
 using torneTec.HostCoreServer.HWSystem.Frame;
 using torneTec.HostCoreServer.HWSystem.Frame.Builder;
+using torneTec.HostCoreServer.HWSystem.Hil.Hardware;
 using torneTec.HostCoreServer.HWSystem.Hil.Interfaces;
 using torneTec.HostCoreServer.HWSystem.Hil.Inventory.Interfaces;
 
@@ -182,30 +182,15 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Inventory
         /// </summary>
         private static object Typed(string text, string dataType)
         {
-            Type type;
             try
             {
-                return DataTypes.TryGetValue(dataType, out type) ? Convert.ChangeType(text, type, CultureInfo.InvariantCulture) : text;
+                return HardwareAccess.ConvertType(text, dataType);
             }
             catch (FormatException)
             {
                 return text;
             }
         }
-
-        private static readonly Dictionary<string, Type> DataTypes = new Dictionary<string, Type>
-        {
-            { "Int8", typeof(sbyte) },
-            { "Int16", typeof(short) },
-            { "Int32", typeof(int) },
-            { "UInt8", typeof(byte) },
-            { "UInt16", typeof(ushort) },
-            { "UInt32", typeof(uint) },
-            { "Long64", typeof(long) },
-            { "ULong64", typeof(ulong) },
-            { "Float32", typeof(float) },
-            { "Float64", typeof(double) }
-        };
 
         private static void ReadSignals(ITopologyBuilder builder, IIONode node, XmlElement module)
         {

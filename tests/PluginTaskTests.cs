@@ -54,8 +54,8 @@ public class PluginTaskTests
         ((IRunTask)topology.Element("DS2601 Slot 3")).Run("Undo.Init.Routing");
         Assert.All(topology.Element("DS2601 Slot 3").SignalPins, s => Assert.Empty(s.Connected));
 
-        InitInternalWringTask.RecalculateWiring(topology);
-        InitInternalWringTask.RecalculateWiring(topology);
+        InitInternalWiringTask.RecalculateWiring(topology);
+        InitInternalWiringTask.RecalculateWiring(topology);
         Assert.Equal(new[] { "Ch1_High>S3P1", "Ch1_Low>S3P2", "Ch2_High>S3P3", "Ch2_Low>S3P4" }, topology.Element("DS2601 Slot 3").Pins());
         Assert.Equal(48, topology.Element("Front 1").SignalPins.Count());
     }

@@ -563,7 +563,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 
 				// Wiring is recalculated after cloning because the set of modules may have
 				// changed.
-				InitInternalWringTask.RecalculateWiring(hardwareAccess.topology);
+				InitInternalWiringTask.RecalculateWiring(hardwareAccess.topology);
 			}
 
 			/// <summary>

@@ -150,7 +150,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                 }
                 // Wiring is recalculated once per event, after all modified values are processed
                 // and before EndUpdate releases the batch.
-                InitInternalWringTask.RecalculateWiring(this.topology);
+                InitInternalWiringTask.RecalculateWiring(this.topology);
             }
             finally
             {

@@ -50,7 +50,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                     }
 
                     // Added for every IO node whatever its DS number, after the DS specific tasks.
-                    result.Add(new InitInternalWringTask());
+                    result.Add(new InitInternalWiringTask());
                     result.Add(new UndoRoutingTask());
                     result.Add(new UpdateEditingTask());
                     result.Add(new ActorChannelTask());

@@ -14,7 +14,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
     /// names found in harness files as its range, and writes a newly chosen harness to the
     /// hardware.
     /// </summary>
-    class InitInternalWringTask : HardwareObjectTaskBase
+    class InitInternalWiringTask : HardwareObjectTaskBase
     {
         private const string NAME = "Name";
         const string WiringDirectory = @"..\Plugins";

@@ -16,7 +16,7 @@ public class WiringTests
     [Fact]
     public void InternalWiringSkipsCommentsAndTokensWithoutOneSeparator()
     {
-        var connections = Parser.ParserInternalWiring("#Name: X\n3,1;A1 3,2;A2 # 3,3;A3\n]3,4;A4\nbad 3,5;A5;B5 3,6;A6\n");
+        var connections = Parser.ParseInternalWiring("#Name: X\n3,1;A1 3,2;A2 # 3,3;A3\n]3,4;A4\nbad 3,5;A5;B5 3,6;A6\n");
 
         Assert.Equal(new[] { "3,1=A1", "3,2=A2", "3,6=A6" }, connections.Select(c => c.Board + "=" + c.Connector));
     }

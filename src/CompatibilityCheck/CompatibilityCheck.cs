@@ -76,7 +76,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
       var referenceNode = referenceObject as IIONode;
       if (referenceNode != null)
       {
-        Func<IIONode, IEnumerable<string>> channelFunc = node => node.Components.Select(componeent => componeent.Channels)
+        Func<IIONode, IEnumerable<string>> channelFunc = node => node.Components.Select(component => component.Channels)
                                                                      .SelectMany(x => x)
                                                                      .Select(channel => {
                                                                        // Channels with no derivable id fall back to their

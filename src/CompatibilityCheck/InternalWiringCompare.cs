@@ -26,9 +26,9 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
 
         private static void AddWiringResult(Action<string> resultAdder, IEnumerable<ISignal> signals)
         {
-            foreach (ISignal connceted in signals)
+            foreach (ISignal connected in signals)
             {
-                resultAdder.Invoke(connceted.Name);
+                resultAdder.Invoke(connected.Name);
             }
         }
 

@@ -13,11 +13,11 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
         {
         // Only a ChannelDiff carries the new address; other diff types, or a reference without an
         // IOCNET_ADDRESS property, add no entry.
-        if (result is ChannelDiff diff && reference.Properties.TryGetValue(IocnetAddress, out IValue referenceAddresIoc) && !Equals(diff.Address, referenceAddresIoc.Value))
+        if (result is ChannelDiff diff && reference.Properties.TryGetValue(IocnetAddress, out IValue referenceAddress) && !Equals(diff.Address, referenceAddress.Value))
         {
         // The literal "0,{0},0" template is reported as a built channel id instead, so the old
         // value stays readable.
-        diff.AddChanged("IOCNET Address", Equals(referenceAddresIoc.Value, "0,{0},0") ? new ChannelIdBuilder().CreateChannelId(new IOChannelAdapter(reference)) : referenceAddresIoc.Value, diff.Address);
+        diff.AddChanged("IOCNET Address", Equals(referenceAddress.Value, "0,{0},0") ? new ChannelIdBuilder().CreateChannelId(new IOChannelAdapter(reference)) : referenceAddress.Value, diff.Address);
         }
         }
     }

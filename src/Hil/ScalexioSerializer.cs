@@ -210,22 +210,22 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
 
                 this.DeserializeInternalWiring(pVal, wiring);
 
-                var iONode = Builder.CreateIONode(
+                var ioNode = Builder.CreateIONode(
                     memento.Name,
                     Convert(memento.ModulePosition),
                     memento.Properties,
                     wiring);
                 var node = pVal.Nodes.Item(index);
-                base.DeserializeIOComponent(iONode, node);
+                base.DeserializeIOComponent(ioNode, node);
                 // The migration runs only after the IO component has been read, so it sees the
                 // fully built node.
                 if (useDefaultWiring)
                 {
                     // Migrate wiring settings gererated by old serilaizer
-                    ((IRunTask)iONode).Run("Migrate.DefaultWiring");
+                    ((IRunTask)ioNode).Run("Migrate.DefaultWiring");
                 }
 
-                return iONode;
+                return ioNode;
             }
 
             protected override IHardwareObject DeserializeHardwareObject(ICoreSerializeNode pVal)

@@ -101,12 +101,12 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Diffs
             {
                 // Ends with "\n" instead of AppendLine, so this line break differs from the
                 // platform newline used elsewhere.
-                sb.AppendFormat("{0}\n", NullSaveReplace(internalDiffs));
+                sb.AppendFormat("{0}\n", NullSafeReplace(internalDiffs));
             }
 
             foreach (var signalDiff in signalDiffs.Cast<ISignalDiff>().Where(signal => signal.HasDifference))
             {
-                sb.AppendLine(NullSaveReplace(signalDiff.ToString()));
+                sb.AppendLine(NullSafeReplace(signalDiff.ToString()));
             }
             return sb.ToString();
         }

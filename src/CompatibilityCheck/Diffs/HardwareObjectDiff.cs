@@ -118,7 +118,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Diffs
         {
             var stringBuilder = new StringBuilder();
             stringBuilder.AppendLine(Name);
-            stringBuilder.AppendLine(NullSaveReplace(base.ToString()));
+            stringBuilder.AppendLine(NullSafeReplace(base.ToString()));
             // Only differing children are written, each prefixed by one tab.
             foreach (var hardwareObjectDiff in diffs)
             {
@@ -128,7 +128,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Diffs
                 }
 
                 stringBuilder.Append('\t');
-                stringBuilder.AppendLine(NullSaveReplace(hardwareObjectDiff.ToString()));
+                stringBuilder.AppendLine(NullSafeReplace(hardwareObjectDiff.ToString()));
             }
 
             return stringBuilder.ToString();

@@ -87,7 +87,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Diffs
         /// A null or empty input gives "". Newlines become tabs, so for example "a\nb" becomes
         /// "a\tb" and the value stays on one line.
         /// </summary>
-        protected static string NullSaveReplace(string input)
+        protected static string NullSafeReplace(string input)
         {
             var result = "";
             if (!String.IsNullOrEmpty(input))

@@ -45,7 +45,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 		/// really is
 		/// </summary>
 		/// <param name="parent">Checks if this module may be the parent</param>
-		/// <param name="module">Checks if this moudle has the possibility to be a child of
+		/// <param name="module">Checks if this module has the possibility to be a child of
 		/// <see cref="parent"/></param>
 		protected override bool IsRealParent(ModulePosition parent, ModulePosition module)
 		{

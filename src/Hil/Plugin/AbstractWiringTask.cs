@@ -85,9 +85,9 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             return wiringString;
         }
 
-        protected static IList<Connection> ReadConncections(string reader)
+        protected static IList<Connection> ReadConnections(string wiring)
         {
-            return Parser.ParserInternalWiring(reader);
+            return Parser.ParseInternalWiring(wiring);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                 ((IIONode)HWObject).Components.SelectMany(comp => comp.Channels).ToList();
             foreach (IIOChannel c in channels) {
                 // Presence of the property alone decides; its value is not read.
-                var isENabled = c.Properties.Contains("PSCPIGGYBACK");
+                var isEnabled = c.Properties.Contains("PSCPIGGYBACK");
 
                 foreach (var cmd in disable){
                     IValue value;
@@ -33,7 +33,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                     if (c.Properties.TryGetValue(cmd, out value)){
                         IDataModelValue modelValue = value as IDataModelValue;
                             if (null != modelValue){
-                                modelValue.ConsistentValue.Enabled = isENabled;
+                                modelValue.ConsistentValue.Enabled = isEnabled;
                             }
                         }
                     }

@@ -18,7 +18,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 		{
 			Logger.Debug("Initializing Connector");
 
-			var connections = ReadConncections(wiring);
+			var connections = ReadConnections(wiring);
 			IConnector connector = GetConnector();
 
 			// With no connector available, nothing is registered and the task ends without an

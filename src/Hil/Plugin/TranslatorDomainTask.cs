@@ -18,7 +18,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
         /// never replaced.
         /// </summary>
         private const string Path = "MetaInformation\\Translator\\TranslationDomain";
-        private const string RescourceName = "TypeATopology";
+        private const string ResourceName = "TypeATopology";
         private const string ResourceFiles = "MetaInformation\\Translator\\ResourceFiles";
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             // dsNumber 5 of type "IONode" gives ResourceFileDS5IONode = "DS5IONode" and ResourceFileDS5 = "DS5".
             properties.AddOrUpdateValue(ResourceFiles + string.Format("\\ResourceFileDS{0}", dsNumber), string.Format("DS{0}", dsNumber));
             }
-            properties.AddOrUpdateValue("MetaInformation\\Translator\\ResourceFiles\\ResourceFile", RescourceName);
+            properties.AddOrUpdateValue("MetaInformation\\Translator\\ResourceFiles\\ResourceFile", ResourceName);
         }
 
         private void AddTranslatorDomain()

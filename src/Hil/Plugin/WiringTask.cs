@@ -30,7 +30,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             {
                 return;
             }
-            var connections = ReadConncections(wiring);
+            var connections = ReadConnections(wiring);
             foreach (IIONode gateway in HWObject.HWTopology.GetElements("IONode")
                 .Where(x => x.ModulePosition.Layer == HWObject.ModulePosition.Layer))
             {

@@ -27,7 +27,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Wiring
 				});
 		}
 
-		public static IList<Connection> ParserInternalWiring(string wiring)
+		public static IList<Connection> ParseInternalWiring(string wiring)
 		{
 			return ReadConnections(new StringReader(wiring), null);
 		}

@@ -20,12 +20,12 @@ namespace torneTec.HostCoreServer.HWSystem.HWLib
             {
                 objects = new Dictionary<uint, IHardwareObject>();
                 var assembly = Assembly.GetAssembly(typeof (HtfLoad));
-                using (var str = assembly.GetManifestResourceStream(LibraryHtf))
+                using (var stream = assembly.GetManifestResourceStream(LibraryHtf))
                 {
                     // If the resource is absent, the result is an empty list rather than an error.
-                    if (null != str)
+                    if (null != stream)
                     {
-                        this.Deserialize(str);
+                        this.Deserialize(stream);
                     }
                 }
             }

@@ -13,27 +13,27 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
 		/// <summary>
 		/// Creates a channel id based on the properties of the element
 		/// </summary>
-		/// <param name="item1"></param>
+		/// <param name="adapter"></param>
 		/// <returns>The channel id</returns>
-		public String CreateChannelId(IChannelAdapter item1)
+		public String CreateChannelId(IChannelAdapter adapter)
 		{
 			// A null adapter yields an empty id rather than an exception.
-			if (item1 == null)
+			if (adapter == null)
 			{
 				return "";
 			}
 
 
-			var unit = item1.Unit;
-			var rack = item1.Rack;
-			var pins = item1.Pins;
+			var unit = adapter.Unit;
+			var rack = adapter.Rack;
+			var pins = adapter.Pins;
 
 			//Format: Rack,DS-Number,W,{Pins}
 			//        Rack,DS-Number,A,Unit,Default,Slot,Module-Type,Channel
 
 			var builder = new StringBuilder(rack);
 			builder.Append(',');
-			builder.Append(item1.ModulePosition.DSNumber);
+			builder.Append(adapter.ModulePosition.DSNumber);
 			builder.Append(',');
 
 			// An adapter with pins gets a wiring id "Rack,DS,W,{Pins}"; without pins an address id
@@ -53,11 +53,11 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
 				// The literal "Default" is always written at this position of the address form.
 				builder.Append("Default");
 				builder.Append(',');
-				builder.Append(item1.ModulePosition.Slot);
+				builder.Append(adapter.ModulePosition.Slot);
 				builder.Append(',');
-				builder.Append(item1.ModulePosition.ModuleType);
+				builder.Append(adapter.ModulePosition.ModuleType);
 				builder.Append(',');
-				builder.Append(item1.ModulePosition.Channel);
+				builder.Append(adapter.ModulePosition.Channel);
 			}
 
 			return builder.ToString();

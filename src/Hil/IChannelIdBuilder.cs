@@ -5,6 +5,6 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
     /// </summary>
     public interface IChannelIdBuilder
     {
-        string CreateChannelId(IChannelAdapter item1);
+        string CreateChannelId(IChannelAdapter adapter);
     }
 }

@@ -128,10 +128,10 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
                 return Builder.CreateHardwareObject(memento.Name, modulePosition, memento.Properties);
             }
 
-            protected override IHardwareObject DeserializeRack(ICoreSerializeNode pVal)
+            protected override IHardwareObject DeserializeRack(ICoreSerializeNode rootNode)
             {
                 IHWMemento memento;
-                base.DeserializeHardwareObject(pVal, out memento);
+                base.DeserializeHardwareObject(rootNode, out memento);
                 return Builder.CreateRack(
                     memento.Name,
                     Convert(memento.ModulePosition),
@@ -174,13 +174,13 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
                 };
             }
 
-            protected override IHardwareObject DeserializIocNetRouter(ICoreSerializeNode pVal)
+            protected override IHardwareObject DeserializIocNetRouter(ICoreSerializeNode rootNode)
             {
                 IHWMemento memento;
-                base.DeserializeHardwareObject(pVal, out memento);
+                base.DeserializeHardwareObject(rootNode, out memento);
 
                 var wiring = new Dictionary<string, object>();
-                base.DeserializeInternalWiring(pVal, wiring);
+                base.DeserializeInternalWiring(rootNode, wiring);
 
                 return Builder.CreateHardwareObject(
                     memento.Name,
@@ -189,33 +189,33 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
                     wiring);
             }
 
-            protected override IHardwareObject DeserializeIONode(ICoreSerializeNode pVal)
+            protected override IHardwareObject DeserializeIONode(ICoreSerializeNode rootNode)
             {
                 IHWMemento memento;
                 // The returned index selects the child node that is passed to
                 // DeserializeIOComponent further down.
-                var index = this.DeserializeHardwareObject(pVal, out memento);
+                var index = this.DeserializeHardwareObject(rootNode, out memento);
 
                 var wiring = new Dictionary<string, object>();
                 var useDefaultWiring = true;
                 // An explicit "Wiring" element is kept as stored and turns off the default wiring
                 // migration.
-                if (pVal.Elements.IsAvailable(Wiring) != 0)
+                if (rootNode.Elements.IsAvailable(Wiring) != 0)
                 {
                     useDefaultWiring = false;
-                    var topologyElement = pVal.Elements.Item(Wiring);
+                    var topologyElement = rootNode.Elements.Item(Wiring);
                     var oldWiring = (string)topologyElement.Value;
                     wiring.Add(Wiring, oldWiring);
                 }
 
-                this.DeserializeInternalWiring(pVal, wiring);
+                this.DeserializeInternalWiring(rootNode, wiring);
 
                 var ioNode = Builder.CreateIONode(
                     memento.Name,
                     Convert(memento.ModulePosition),
                     memento.Properties,
                     wiring);
-                var node = pVal.Nodes.Item(index);
+                var node = rootNode.Nodes.Item(index);
                 base.DeserializeIOComponent(ioNode, node);
                 // The migration runs only after the IO component has been read, so it sees the
                 // fully built node.
@@ -228,10 +228,10 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
                 return ioNode;
             }
 
-            protected override IHardwareObject DeserializeHardwareObject(ICoreSerializeNode pVal)
+            protected override IHardwareObject DeserializeHardwareObject(ICoreSerializeNode rootNode)
             {
                 IHWMemento memento;
-                base.DeserializeHardwareObject(pVal, out memento);
+                base.DeserializeHardwareObject(rootNode, out memento);
                 ModulePosition modulePosition = memento.ModulePosition;
 
                 if (modulePosition.ModuleType == "AngleUnit")
@@ -244,10 +244,10 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
                 return Builder.CreateHardwareObject(memento.Name, modulePosition, memento.Properties);
             }
 
-            protected override IHardwareObject DeserializeConnector(ICoreSerializeNode pVal)
+            protected override IHardwareObject DeserializeConnector(ICoreSerializeNode rootNode)
             {
                 IHWMemento memento;
-                base.DeserializeHardwareObject(pVal, out memento);
+                base.DeserializeHardwareObject(rootNode, out memento);
                 return Builder.CreateConnector(memento.Name, Convert(memento.ModulePosition), memento.Properties);
             }
 

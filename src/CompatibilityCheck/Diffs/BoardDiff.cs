@@ -36,9 +36,9 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Diffs
             }
 
 
-            var text = channel.Properties.Get("CHANNELTYPE/NAME");
+            var typeValue = channel.Properties.Get("CHANNELTYPE/NAME");
             // A channel without CHANNELTYPE/NAME gets an empty type rather than null.
-            var channelType = text != null ? (string) text.Value : string.Empty;
+            var channelType = typeValue != null ? (string) typeValue.Value : string.Empty;
             var result = new ChannelDiff(channel.ChannelNumber, iocnet, this, channelType);
             channelDiffs.Add(result);
 

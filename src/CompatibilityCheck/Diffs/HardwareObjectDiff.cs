@@ -30,28 +30,28 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Diffs
             // Only SmartHilId positions carry rack and unit ids; for other positions both stay
             // empty strings.
             var smartHilId = board.ModulePosition as SmartHilId;
-            var tuple = new { RackId = "", UnitId = "" };
+            var ids = new { RackId = "", UnitId = "" };
             if (smartHilId != null)
             {
-                tuple = new { RackId = smartHilId.RackId, UnitId = smartHilId.UnitId };
+                ids = new { RackId = smartHilId.RackId, UnitId = smartHilId.UnitId };
             }
 
             // The display name comes from the Info\Name property when present, otherwise from the
             // board's own name.
-            var text = board.Properties.Get("Info\\Name");
-            string text2;
-            if (text != null)
+            var nameValue = board.Properties.Get("Info\\Name");
+            string displayName;
+            if (nameValue != null)
             {
-                text2 = (string) text.Value;
+                displayName = (string) nameValue.Value;
             }
             else
             {
-                text2 = board.Name;
+                displayName = board.Name;
             }
 
             // The new board diff is added to this node's children, so it appears in Children and
             // ToString once it has a difference.
-            return CreateBoardDiff(text2, board.ModulePosition.Slot, tuple.RackId, tuple.UnitId,
+            return CreateBoardDiff(displayName, board.ModulePosition.Slot, ids.RackId, ids.UnitId,
                                    board.ModulePosition.DSNumber.ToString());
         }
 

@@ -199,14 +199,14 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Download
 
 				// Manifest names like "X.DS1234.resources" become base names like "X.DS1234",
 				// which ResourceManager expects.
-				var tmp = names.Where(x => x.EndsWith(".resources"))
+				var baseNames = names.Where(x => x.EndsWith(".resources"))
 					.Select(x => x.Substring(0, x.LastIndexOf(".resources")))
 					.ToList();
 
 				// A channel-specific table, ending in DS number plus channel type, wins over the
 				// board table; the first match in manifest order is used.
-				var resource = tmp.Where(x => x.EndsWith(boardResult.DsNumber + channelType)).FirstOrDefault() ??
-							   tmp.Where(x => x.EndsWith(boardResult.DsNumber)).FirstOrDefault();
+				var resource = baseNames.Where(x => x.EndsWith(boardResult.DsNumber + channelType)).FirstOrDefault() ??
+							   baseNames.Where(x => x.EndsWith(boardResult.DsNumber)).FirstOrDefault();
 				if (resource != null)
 				{
 					var manager = new ResourceManager(resource, assembly);

@@ -8,7 +8,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
     /// <summary>
     /// Error with code 2; the one parameter names the channel that is missing.
     /// </summary>
-    public ChannelIsMissing(string param1)
+    public ChannelIsMissing(string channel)
       : base(torneTec.Common.MessageHandler.Severity.Error)
     {
 
@@ -19,7 +19,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
       this.MessageCode = 2;
       this.DialogFormat = DialogFormat.MsgCode | DialogFormat.Description | DialogFormat.NewLinesMedium;
 
-      this.AddParameter(param1);
+      this.AddParameter(channel);
     }
   }
 }

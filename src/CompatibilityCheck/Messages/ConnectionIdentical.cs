@@ -8,7 +8,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
     /// <summary>
     /// Error with code 9; the single object parameter is added as given to the message.
     /// </summary>
-    public ConnectionIdentical(object param1)
+    public ConnectionIdentical(object pins)
       : base(torneTec.Common.MessageHandler.Severity.Error)
     {
 
@@ -19,7 +19,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
       this.MessageCode = 9;
       this.DialogFormat = DialogFormat.MsgCode | DialogFormat.Description | DialogFormat.NewLinesMedium;
 
-      this.AddParameter(param1);
+      this.AddParameter(pins);
     }
   }
 }

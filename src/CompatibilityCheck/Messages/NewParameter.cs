@@ -8,7 +8,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
     /// <summary>
     /// Error with code 5; parameter order is the name first, then the value of the parameter.
     /// </summary>
-    public NewParameter(string param1, object param2)
+    public NewParameter(string name, object value)
       : base(torneTec.Common.MessageHandler.Severity.Error)
     {
 
@@ -19,8 +19,8 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
       this.MessageCode = 5;
       this.DialogFormat = DialogFormat.MsgCode | DialogFormat.Description | DialogFormat.NewLinesMedium;
 
-      this.AddParameter(param1);
-      this.AddParameter(param2);
+      this.AddParameter(name);
+      this.AddParameter(value);
     }
   }
 }

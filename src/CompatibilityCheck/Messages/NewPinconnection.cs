@@ -9,7 +9,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
     /// Error with code 7; the two strings are added in the order given and share the module and sub
     /// numbers.
     /// </summary>
-    public NewPinconnection(string param1, string param2)
+    public NewPinconnection(string signal, string pins)
       : base(torneTec.Common.MessageHandler.Severity.Error)
     {
         
@@ -20,8 +20,8 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
       this.MessageCode = 7;
       this.DialogFormat = DialogFormat.MsgCode | DialogFormat.Description | DialogFormat.NewLinesMedium;
 
-      this.AddParameter(param1);
-      this.AddParameter(param2);
+      this.AddParameter(signal);
+      this.AddParameter(pins);
     }
   }
 }

@@ -9,7 +9,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
     /// Error with code 4; three parameters, kept in the order given to the constructor, the name
     /// first and then two values.
     /// </summary>
-    public ParameterChanged(string param1, object param2, object param3)
+    public ParameterChanged(string name, object value, object changedValue)
       : base(torneTec.Common.MessageHandler.Severity.Error)
     {
 
@@ -20,9 +20,9 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
       this.MessageCode = 4;
       this.DialogFormat = DialogFormat.MsgCode | DialogFormat.Description | DialogFormat.NewLinesMedium;
 
-      this.AddParameter(param1);
-      this.AddParameter(param2);
-      this.AddParameter(param3);
+      this.AddParameter(name);
+      this.AddParameter(value);
+      this.AddParameter(changedValue);
     }
   }
 }

@@ -8,7 +8,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
     /// <summary>
     /// Error with code 6; both parameters are objects, added in the order given to the constructor.
     /// </summary>
-    public ParameterIsMissing(object param1, object param2)
+    public ParameterIsMissing(object name, object value)
       : base(torneTec.Common.MessageHandler.Severity.Error)
     {
 
@@ -19,8 +19,8 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
       this.MessageCode = 6;
       this.DialogFormat = DialogFormat.MsgCode | DialogFormat.Description | DialogFormat.NewLinesMedium;
 
-      this.AddParameter(param1);
-      this.AddParameter(param2);
+      this.AddParameter(name);
+      this.AddParameter(value);
     }
   }
 }

@@ -9,7 +9,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
     /// Error with code 3; parameters follow the order given, the name first and then the wiring
     /// value.
     /// </summary>
-    public WiringChanged(string param1, object param2)
+    public WiringChanged(string name, object wiring)
       : base(torneTec.Common.MessageHandler.Severity.Error)
     {
 
@@ -20,8 +20,8 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Messages
       this.MessageCode = 3;
       this.DialogFormat = DialogFormat.MsgCode | DialogFormat.Description | DialogFormat.NewLinesMedium;
 
-      this.AddParameter(param1);
-      this.AddParameter(param2);
+      this.AddParameter(name);
+      this.AddParameter(wiring);
     }
   }
 }

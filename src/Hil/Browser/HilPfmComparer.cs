@@ -43,9 +43,9 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
                     modules.Where(
                         position => HasIocNetConnection(position) && position.Layer ==
                                     modules.OfType<SmartHilId>().Where(
-                                        module1 => module1.ModuleType == "Unit" &&
-                                                   module1.Layer == child.Layer).Select(
-                                                       module1 => module1.Router).FirstOrDefault()).FirstOrDefault();
+                                        unit => unit.ModuleType == "Unit" &&
+                                                   unit.Layer == child.Layer).Select(
+                                                       unit => unit.Router).FirstOrDefault()).FirstOrDefault();
             }
             return parent;
         }

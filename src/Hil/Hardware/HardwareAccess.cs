@@ -109,7 +109,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 					// description are compared. They are grouped by commit address so each commit
 					// address is applied once, after all of its values have been written.
 					var outOfSync = (from hwObject in hwObjects
-									 from parameter in Do(hwObject.Properties)
+									 from parameter in GetAllValues(hwObject.Properties)
 									 let hardwareDescription = parameter.HardwareDescription as IHilHardwareDescription
 									 where hardwareDescription != null && parameter.Name.EndsWith("NAME") && !EqualValues(xPathDocument, hardwareDescription.Address, parameter.Value)
 									 group new
@@ -169,7 +169,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 		/// Walks a node tree depth first, yielding a node's own values before the values of its
 		/// child nodes.
 		/// </summary>
-		IEnumerable<IValue> Do(INode node)
+		IEnumerable<IValue> GetAllValues(INode node)
 		{
 			foreach (IValue value in node.Values)
 			{
@@ -177,7 +177,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 			}
 			foreach (INode subNode in node.Nodes)
 			{
-				foreach (IValue subValue in Do(subNode))
+				foreach (IValue subValue in GetAllValues(subNode))
 				{
 					yield return subValue;
 				}
@@ -527,15 +527,15 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 				try
 				{
 					var inventoryReader = SystemPlugin.CreateInventoryReader();
-					var tmp = inventoryReader.CreateTopology(hardwareAccess.deviceHandle);
-					tmp.InitializeStructure();
+					var newTopology = inventoryReader.CreateTopology(hardwareAccess.deviceHandle);
+					newTopology.InitializeStructure();
 
 					// Modules no longer reported are removed before new ones are cloned in. Shared
 					// properties are then refreshed, and default names are written back to the
 					// device before listeners are told of the change.
-					RemoveElements(tmp);
-					AddMissingElements(tmp);
-					UpdateHWElements(tmp);
+					RemoveElements(newTopology);
+					AddMissingElements(newTopology);
+					UpdateHWElements(newTopology);
 					hardwareAccess.Sync();
 					hardwareAccess.FireTopologyChanged();
 					hardwareAccess.Logger.Debug("Inventory changed");
@@ -546,17 +546,17 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 				}
 			}
 
-			private void RemoveElements(ITopology tmp)
+			private void RemoveElements(ITopology newTopology)
 			{
-				foreach (var hwObject in GetMissing(hardwareAccess.topology, tmp))
+				foreach (var hwObject in GetMissing(hardwareAccess.topology, newTopology))
 				{
 					builder.Remove(hwObject.ModulePosition);
 				}
 			}
 
-			private void AddMissingElements(ITopology tmp)
+			private void AddMissingElements(ITopology newTopology)
 			{
-				foreach (var hwObject in GetMissing(tmp, hardwareAccess.topology))
+				foreach (var hwObject in GetMissing(newTopology, hardwareAccess.topology))
 				{
 					((IHWObjectCloneable)hwObject).Clone(hwObject.ModulePosition, hardwareAccess.topology);
 				}
@@ -578,20 +578,20 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 					   select b.obj;
 			}
 
-			private void UpdateHWElements(ITopology tmp)
+			private void UpdateHWElements(ITopology newTopology)
 			{
 				foreach (var hwObject in hardwareAccess.topology.GetElements())
 				{
-					var hwObjectNew = tmp.GetHWObject(hwObject.ModulePosition);
+					var hwObjectNew = newTopology.GetHWObject(hwObject.ModulePosition);
 
-					var hardwareObject = hwObject.ModulePosition as SmartHilId;
+					var id = hwObject.ModulePosition as SmartHilId;
 					// Removal has already run, so every remaining position is expected to exist in
 					// the new topology.
-					var hardwareObjectNew = hwObjectNew.ModulePosition as SmartHilId;
-					if (hardwareObject != null && hardwareObjectNew != null)
+					var newId = hwObjectNew.ModulePosition as SmartHilId;
+					if (id != null && newId != null)
 					{
-						hardwareObject.Router = hardwareObjectNew.Router;
-						hardwareObject.RackId = hardwareObjectNew.RackId;
+						id.Router = newId.Router;
+						id.RackId = newId.RackId;
 					}
 
 					if (hwObjectNew != null)
@@ -612,13 +612,13 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 
 				foreach (INode node in newNode.Nodes)
 				{
-					INode tempNode;
-					bool result = oldNode.TryGetNode(node.Name, out tempNode);
+					INode oldChild;
+					bool result = oldNode.TryGetNode(node.Name, out oldChild);
 
 					// Only update existing Node
 					if (result)
 					{
-						Update(tempNode, node);
+						Update(oldChild, node);
 					}
 				}
 			}

@@ -23,14 +23,14 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
         {
             List<IIOChannel> channels =
                 ((IIONode)HWObject).Components.SelectMany(comp => comp.Channels).ToList();
-            foreach (IIOChannel c in channels) {
+            foreach (IIOChannel channel in channels) {
                 // Presence of the property alone decides; its value is not read.
-                var isEnabled = c.Properties.Contains("PSCPIGGYBACK");
+                var isEnabled = channel.Properties.Contains("PSCPIGGYBACK");
 
-                foreach (var cmd in disable){
+                foreach (var path in disable){
                     IValue value;
                     // Channels lacking one of the settings are skipped for that setting only.
-                    if (c.Properties.TryGetValue(cmd, out value)){
+                    if (channel.Properties.TryGetValue(path, out value)){
                         IDataModelValue modelValue = value as IDataModelValue;
                             if (null != modelValue){
                                 modelValue.ConsistentValue.Enabled = isEnabled;

@@ -58,12 +58,12 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 			var model = arg as IDataModelValue;
 			if (model != null)
 			{
-				model.ConsistentValue.ActionEvent += Event;
+				model.ConsistentValue.ActionEvent += EnabledChanged;
 			}
 		}
 
 		[ActionAttribute(ActionTarget.ValueCheckPassed1)]
-		private void Event(Object sender, DataModelActions.ActionEventArgs e)
+		private void EnabledChanged(Object sender, DataModelActions.ActionEventArgs e)
 		{
 			var element = sender as IWorkingElement;
 			var actionArgs = e as DataModelActions.Level2CheckPassedActionEventArgs;

@@ -24,13 +24,13 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
         /// Holds the hardware object from the last Execute so WriteWiring can update inventory and
         /// reach the topology when called later from the change event.
         /// </summary>
-        IHardwareObject save; // Remember model
+        IHardwareObject savedObject; // Remember model
 
         public override string FullName { get { return "Init.InitModule"; } }
 
         public override bool Execute()
         {
-            save = HWObject;
+            savedObject = HWObject;
             IValue wiring;
             // Modules without an internal wiring property get no harness handling and no change
             // listener.
@@ -57,9 +57,9 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 
             foreach (var file in GetWiringFilenames()) {
                 using (TextReader reader = new StreamReader(file)){
-                    string s = null;
-                    while ((s = reader.ReadLine()) != null){
-                        var match = NameParser.Match(s);
+                    string line = null;
+                    while ((line = reader.ReadLine()) != null){
+                        var match = NameParser.Match(line);
                         if (match.Success) {
                             possibleWirings.Add(match.Groups[NAME].Value.Trim());
                         }
@@ -162,9 +162,9 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
         static void SetPossibleWirings(IList<string> wirings, IValue value)
         {
             // Only data model values carry a range, so other value kinds are left with none.
-            var v = value as IDataModelValue;
-            if (null != v) {
-                v.ConsistentValue.Range = new ItemRange<string>(wirings);
+            var dataModelValue = value as IDataModelValue;
+            if (null != dataModelValue) {
+                dataModelValue.ConsistentValue.Range = new ItemRange<string>(wirings);
             }
         }
 
@@ -203,12 +203,12 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             // The whole file is stored in inventory and sent to the hardware, not just the name.
             using (TextReader reader = new StreamReader(wiringFile)){
                 var wiring = reader.ReadToEnd();
-                ((IUpdateInventory)save).Update("InternalWiring", wiring);
+                ((IUpdateInventory)savedObject).Update("InternalWiring", wiring);
                 result = true;
                 var hilValue = wiringValue.HardwareDescription as IHilHardwareDescription;
                 if (null != hilValue){
                     hilValue.Value = wiring;
-                    ((ITopologyGetter)save).HWTopology.HardwareAccess.WriteToHardware(HWObject, (IHardwareDescription) hilValue);
+                    ((ITopologyGetter)savedObject).HWTopology.HardwareAccess.WriteToHardware(HWObject, (IHardwareDescription) hilValue);
                 }
                 else{
                     // Without a HIL hardware description the inventory is already updated but

@@ -109,32 +109,32 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                         // This query is lazy. It is evaluated inside the Any below, so it sees the
                         // unit rack ids after the reassignment above and after
                         // CreateRackIfMissing.
-                        var items = Topology.GetElements(UNIT).Select(x => x.ModulePosition).OfType<SmartHilId>().Select(u => u.RackId);
+                        var unitRackIds = Topology.GetElements(UNIT).Select(x => x.ModulePosition).OfType<SmartHilId>().Select(u => u.RackId);
                         // Only racks whose id equals the paired value are removed, and only when
                         // no unit still refers to that id.
                         this.topology.GetElements("Rack").Select(x => x.ModulePosition).OfType<SmartHilId>()
-                            .Where(rack => Object.Equals(valuePair.Value, rack.RackId) && !items.Any(x => x == rack.RackId))
+                            .Where(rack => Object.Equals(valuePair.Value, rack.RackId) && !unitRackIds.Any(x => x == rack.RackId))
                             .Each(builder.Remove);
                     }
 
                     if (((IValue)valuePair.Key).Name == "UNITNAME")
                     {
-                        IEnumerable<IHardwareObject> hardwareObjects = Topology.GetElements(null).Where(o => o.ModulePosition.ModuleType == UNIT);
+                        IEnumerable<IHardwareObject> units = Topology.GetElements(null).Where(o => o.ModulePosition.ModuleType == UNIT);
                         // Renaming is applied only when the topology holds exactly one unit. With
                         // zero or several units, a UNITNAME change does not propagate to other
                         // elements.
-                        if (hardwareObjects.Count() == 1)
+                        if (units.Count() == 1)
                         {
-                            SmartHilId item = hardwareObjects.First().ModulePosition as SmartHilId;
-                            if (item != null)
+                            SmartHilId unit = units.First().ModulePosition as SmartHilId;
+                            if (unit != null)
                             {
-                                string temp = item.UnitId;
-                                // The old unit id is kept in temp because UnitId is overwritten
+                                string oldUnitId = unit.UnitId;
+                                // The old unit id is kept in oldUnitId because UnitId is overwritten
                                 // inside the loop. Matching has to use the value from before the
                                 // rename.
                                 foreach (var id in this.Topology.GetElements(null)
                                     .Select(u => new { Id = u.ModulePosition as SmartHilId, Element = u })
-                                    .Where(id => id.Id != null && id.Id.UnitId.Equals(temp)))
+                                    .Where(id => id.Id != null && id.Id.UnitId.Equals(oldUnitId)))
                                     {
                                         // Every element sharing the old unit id, including the
                                         // unit itself, takes the new unit id from the key.
@@ -164,7 +164,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             if (router != null)
             {
                 // find Unit with the same layer 
-                var uni = this.topology.GetElements(UNIT)
+                var unit = this.topology.GetElements(UNIT)
                     .Select(x => x.ModulePosition)
                     .OfType<SmartHilId>()
                     .Where(u => u.Layer == router.Layer)
@@ -172,14 +172,14 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 
                 // The Rack element that shares the rack id of the unit on the router's layer is
                 // renamed to the new rack id; without such a unit no rack is renamed.
-                var item = this.topology.GetElements("Rack")
+                var rack = this.topology.GetElements("Rack")
                     .Select(x => x.ModulePosition)
                     .OfType<SmartHilId>()
-                    .Where(r => uni != null && r.RackId == uni.RackId)
+                    .Where(r => unit != null && r.RackId == unit.RackId)
                     .FirstOrDefault();
-                if (item != null)
+                if (rack != null)
                 {
-                    item.RackId = rackId;
+                    rack.RackId = rackId;
                 }
             }
         }
@@ -225,7 +225,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                     .OfType<SmartHilId>()
                     .Select(rack => rack.RackId);
 
-            var items = this.topology
+            var unitRackIds = this.topology
                     .GetElements(UNIT)
                     .Select(x => x.ModulePosition)
                     .OfType<SmartHilId>()
@@ -234,10 +234,10 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 
             // A Rack is created for each distinct rack id that units refer to but no Rack element
             // has, so one rack is created per id even when several units share it.
-            foreach (string unitId in items
-                .Where(unitId => !rackIds.Contains(unitId)))
+            foreach (string rackId in unitRackIds
+                .Where(rackId => !rackIds.Contains(rackId)))
             {
-                InventoryHelpers.CreateRack(builder, unitId);
+                InventoryHelpers.CreateRack(builder, rackId);
             }
         }
     }

@@ -31,36 +31,36 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                 return;
             }
             var connections = ReadConnections(wiring);
-            foreach (IIONode gateway in HWObject.HWTopology.GetElements("IONode")
+            foreach (IIONode ioNode in HWObject.HWTopology.GetElements("IONode")
                 .Where(x => x.ModulePosition.Layer == HWObject.ModulePosition.Layer))
             {
-                var playerWiring = gateway.GetInventoryData("Wiring") as string;
-                if (playerWiring != null)
+                var boardWiring = ioNode.GetInventoryData("Wiring") as string;
+                if (boardWiring != null)
                 {
-                    var slot = gateway.ModulePosition.Slot;
-                    var blkConnections = Wiring.Parser.ParseBoardWiring(playerWiring, slot);
+                    var slot = ioNode.ModulePosition.Slot;
+                    var boardConnections = Wiring.Parser.ParseBoardWiring(boardWiring, slot);
                     // When the board wiring yields no connections, it is parsed again using the
                     // built-in wiring for the node's DS number. For any other DS number, the same
                     // string is simply parsed again.
-                    if (blkConnections.Count==0)
+                    if (boardConnections.Count==0)
                     {
-                        blkConnections = Wiring.Parser.ParseBoardWiring(GetDefaultWiring(gateway.DSNumber, playerWiring), slot);
+                        boardConnections = Wiring.Parser.ParseBoardWiring(GetDefaultWiring(ioNode.DSNumber, boardWiring), slot);
                     }
-                    foreach (var blkConnection in blkConnections)
+                    foreach (var boardConnection in boardConnections)
                     {
-                        foreach (var frontPanelConnection in FindConnectedFront(blkConnection.Connector, connections))
+                        foreach (var frontPanelConnection in FindConnectedFront(boardConnection.Connector, connections))
                         {
                             // Front-panel signals are looked up at position (0, 0, pin). Pins with
                             // no signal are skipped.
                             var signal = connector.GetSignal(new SignalPosition(0, 0, frontPanelConnection));
                             if (signal != null)
                             {
-                                foreach (var iosignal in gateway.Signals)
+                                foreach (var iosignal in ioNode.Signals)
                                 {
                                     // Assumes every signal of the node is an IInternalSignal; any
                                     // other type throws InvalidCastException.
                                     var internalSignal = (IInternalSignal)iosignal;
-                                    if (internalSignal.Name == blkConnection.Board)
+                                    if (internalSignal.Name == boardConnection.Board)
                                     {
                                         // Every internal signal whose name equals the board-side
                                         // name gets the front signal. A board pin wired to several
@@ -97,11 +97,11 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
         /// </summary>
         private static IEnumerable<string> FindConnectedFront(string start, IEnumerable<Connection> connections)
         {
-            foreach (var con in connections)
+            foreach (var connection in connections)
             {
-                if (start == con.Board)
+                if (start == connection.Board)
                 {
-                    yield return con.Connector;
+                    yield return connection.Connector;
                 }
             }
         }

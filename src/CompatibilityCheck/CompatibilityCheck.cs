@@ -60,7 +60,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
         result.CreateHWObjectDiff(refCn);
       }
       // Callers see null both for an empty selection and for a selection with no differences.
-      return result.HasDifference ? (IHWObjectResult)result : null;
+      return result.HasDifference ? result : null;
     }
 
     #endregion

@@ -155,7 +155,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Download
 							channel.Address);
 					}
 
-					var resourceManager = GetTranslator((IHWObjectResult)boardResult, channel.ChannelType);
+					var resourceManager = GetTranslator(boardResult, channel.ChannelType);
 					CheckParameters(comparer, channel, resourceManager);
 
 					foreach (var signal in channel.Signals)

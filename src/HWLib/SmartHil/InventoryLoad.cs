@@ -156,7 +156,7 @@ namespace torneTec.HostCoreServer.HWSystem.HWLib.SmartHil
       {
         ((IRunTask)hardwareObject).Run("Init.TranslatorDomain");
         IValue rackValue;
-        if (((IHWSystemTreeItem)hardwareObject).Properties.TryGetValue("RACKNAME", out rackValue))
+        if (hardwareObject.Properties.TryGetValue("RACKNAME", out rackValue))
         {
           // The rack name is cleared so offline objects carry no rack assignment.
           rackValue.SetValue(string.Empty);

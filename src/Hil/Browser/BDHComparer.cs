@@ -32,9 +32,8 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 					// Only units sharing the rack's RackId are listed; sorting by RackId keeps the
 					// order stable within that one rack.
 					return new List<ModulePosition>(info.Modules.OfType<SmartHilId>()
-						.Where(m => ((ModulePosition)m).ModuleType == UNIT
-							&& m.RackId == parentId.RackId).OrderBy(m => m.RackId)
-						.Select(m => (ModulePosition)m));
+						.Where(m => m.ModuleType == UNIT
+							&& m.RackId == parentId.RackId).OrderBy(m => m.RackId));
 				}
 			}
 			if (parent.ModuleType == UNIT)
@@ -46,10 +45,9 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 					// sorted by slot.
 					return new List<ModulePosition>(info.Modules.OfType<SmartHilId>()
 						.Where(m => new[] { "IONode", "CN", "IocNetRouter" }.Any(x =>
-							x.Equals(((ModulePosition)m).ModuleType)) && 
+							x.Equals(m.ModuleType)) && 
 							m.UnitId == parentId.UnitId)
-						.OrderBy(m => ((ModulePosition)m).Slot)
-						.Select(m => (ModulePosition)m));
+						.OrderBy(m => m.Slot));
 				}
 			}
 			return base.DoGetDirectSubelements(parent, info);
@@ -91,8 +89,8 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 					if (id == null)
 						break;
 					result = info.Modules.OfType<SmartHilId>().Where(module =>
-						((ModulePosition)module).ModuleType == UNIT
-							&& module.UnitId == id.UnitId && ((ModulePosition)module).System == child.System
+						module.ModuleType == UNIT
+							&& module.UnitId == id.UnitId && module.System == child.System
 						).FirstOrDefault();
 					break;
 				case UNIT:
@@ -100,12 +98,12 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 					if (id == null)
 						break;
 					result = info.Modules.OfType<SmartHilId>().Where(module =>
-						((ModulePosition)module).ModuleType == RACK
-							&& ((ModulePosition)module).System == child.System && module.RackId == ((SmartHilId)child).RackId)
+						module.ModuleType == RACK
+							&& module.System == child.System && module.RackId == id.RackId)
 							.FirstOrDefault();
 					break;
 				case RACK:
-					result = info.Modules.OfType<SmartHilId>().Where(module => ((ModulePosition)module).ModuleType == "System").FirstOrDefault();
+					result = info.Modules.OfType<SmartHilId>().Where(module => module.ModuleType == "System").FirstOrDefault();
 					break;
 				default:
 					break;
@@ -120,7 +118,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 				var unitId = child as SmartHilId;
 				if (unitId != null)
 				{
-					return info.Modules.OfType<SmartHilId>().Where(module => ((ModulePosition)module).ModuleType == RACK && module.RackId == unitId.RackId).FirstOrDefault();
+					return info.Modules.OfType<SmartHilId>().Where(module => module.ModuleType == RACK && module.RackId == unitId.RackId).FirstOrDefault();
 				}
 			}
 			return base.GetParent(child, info);

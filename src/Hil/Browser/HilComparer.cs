@@ -32,9 +32,8 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 					// Units of the rack are the entries typed "Unit" with the same RackId; entries
 					// that are not SmartHilId are never listed here.
 					return new List<ModulePosition>(info.Modules.OfType<SmartHilId>()
-						.Where(m => ((ModulePosition)m).ModuleType == UNIT
-							&& m.RackId == parentId.RackId)
-						.Select(m => (ModulePosition)m));
+						.Where(m => m.ModuleType == UNIT
+							&& m.RackId == parentId.RackId));
 				}
 			}
 			return base.DoGetDirectSubelements(parent, info);
@@ -72,7 +71,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 				if (unitId != null)
 				{
 					// Returns null when no rack with the unit's RackId is in the list.
-					return info.Modules.OfType<SmartHilId>().Where(module => ((ModulePosition)module).ModuleType == RACK && module.RackId == unitId.RackId).FirstOrDefault();
+					return info.Modules.OfType<SmartHilId>().Where(module => module.ModuleType == RACK && module.RackId == unitId.RackId).FirstOrDefault();
 				}
 			}
 			return base.GetParent(child, info);

@@ -17,7 +17,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.HWLib
     public void Modify(IHardwareObject hwObject)
     {
       // [Channel Number] = slot
-      ((IHWSystemTreeItem)hwObject).Properties.GetValue(CHANNEL_NUMBER).SetValue(hwObject.ModulePosition.Slot);
+      hwObject.Properties.GetValue(CHANNEL_NUMBER).SetValue(hwObject.ModulePosition.Slot);
     }
   }
 }

@@ -115,7 +115,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 									 group new
 									 {
 										 Address = hardwareDescription.Address,
-										 Value = (object)parameter.Value,
+										 Value = parameter.Value,
 										 DataType = hardwareDescription.DataType
 									 } by hardwareDescription.CommitAddress into outOfSyncGroups
 									 select outOfSyncGroups).ToList();
@@ -231,7 +231,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 		{
 			// Builds the address-to-value map used by the up-to-date check. Two values with the
 			// same address would make ToDictionary throw before anything is written.
-			var values = args.Values.ToDictionary(item => ((IHilHardwareDescription)item.Key.HardwareDescription).Address, item => (object)item.Key.Value);
+			var values = args.Values.ToDictionary(item => ((IHilHardwareDescription)item.Key.HardwareDescription).Address, item => item.Key.Value);
 
 			Write(values, (session, restriction) => WriteParametersOnChange(session, restriction, args));
 		}

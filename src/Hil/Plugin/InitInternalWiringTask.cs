@@ -34,14 +34,14 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             IValue wiring;
             // Modules without an internal wiring property get no harness handling and no change
             // listener.
-            if(((IHWSystemTreeItem)HWObject).Properties.TryGetValue("Wiring\\InternalWiring",out wiring))
+            if(HWObject.Properties.TryGetValue("Wiring\\InternalWiring",out wiring))
             {
                 // Set the current value before the range so the value shown reflects what the
                 // inventory holds, even if that name is not among the harness files.
                 SetCurrentHarness(wiring);
                 var wirings = GetPossibleWirings();
                 SetPossibleWirings(wirings, wiring);
-                ((ITopologyGetter)HWObject).HWTopology.DataEventBroker.Register(ValueModified, new WiringConstraint());
+                HWObject.HWTopology.DataEventBroker.Register(ValueModified, new WiringConstraint());
             }
             // Returns false on every path, including when the property is missing.
             return false;
@@ -98,7 +98,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 
         void RecalculateRouting()
         {
-            RecalculateWiring(((ITopologyGetter)HWObject).HWTopology);
+            RecalculateWiring(HWObject.HWTopology);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
         /// </summary>
         void SetCurrentHarness(IValue value)
         {
-            var harness = (string)((IInventoryInfo)HWObject).GetInventoryData("InternalWiring");
+            var harness = (string)HWObject.GetInventoryData("InternalWiring");
             if (harness != null){
                 var match = NameParser.Match(harness);
                 if (match.Success){
@@ -208,7 +208,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                 var hilValue = wiringValue.HardwareDescription as IHilHardwareDescription;
                 if (null != hilValue){
                     hilValue.Value = wiring;
-                    ((ITopologyGetter)savedObject).HWTopology.HardwareAccess.WriteToHardware(HWObject, (IHardwareDescription) hilValue);
+                    savedObject.HWTopology.HardwareAccess.WriteToHardware(HWObject, hilValue);
                 }
                 else{
                     // Without a HIL hardware description the inventory is already updated but

@@ -88,11 +88,11 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             {
                 foreach (KeyValuePair<IValue, object> valuePair in args.Values)
                 {
-                    if (((IValue)valuePair.Key).Name == "RACKNAME")
+                    if (valuePair.Key.Name == "RACKNAME")
                     {
-                        IDataModelValue dataModelValue = (IDataModelValue)(IValue)((KeyValuePair<IValue, object>)valuePair).Key;
-                        string unitId = (string)(object)((IConsistentNode)(object)((IConsistentElement)dataModelValue.ConsistentValue).Parent).GetValue("UNITNAME").Value;
-                        string rackId = (string)(object)((KeyValuePair<IValue, object>)valuePair).Key.Value;
+                        IDataModelValue dataModelValue = (IDataModelValue)valuePair.Key;
+                        string unitId = (string)dataModelValue.ConsistentValue.Parent.GetValue("UNITNAME").Value;
+                        string rackId = (string)valuePair.Key.Value;
                         // This is the first IocNetRouter or CN element whose RACKNAME equals the
                         // new rack id. It is null when there is none, and SetRackId then does
                         // nothing.
@@ -101,7 +101,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                         // Elements belonging to this unit whose RackId equals the value paired
                         // with the key get the new rack id taken from the key. Elements of other
                         // units keep their rack.
-                        this.topology.GetElements(null).Select(x => x.ModulePosition).OfType<SmartHilId>().Where(x => x.RackId.Equals(((KeyValuePair<IValue, object>)valuePair).Value) && x.UnitId == unitId).Each(x => x.RackId = rackId);
+                        this.topology.GetElements(null).Select(x => x.ModulePosition).OfType<SmartHilId>().Where(x => x.RackId.Equals(valuePair.Value) && x.UnitId == unitId).Each(x => x.RackId = rackId);
 
                         // Remove Racks without a unit
                         ITopologyBuilder builder = CreateBuilder();
@@ -117,7 +117,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                             .Each(builder.Remove);
                     }
 
-                    if (((IValue)valuePair.Key).Name == "UNITNAME")
+                    if (valuePair.Key.Name == "UNITNAME")
                     {
                         IEnumerable<IHardwareObject> units = Topology.GetElements(null).Where(o => o.ModulePosition.ModuleType == UNIT);
                         // Renaming is applied only when the topology holds exactly one unit. With
@@ -138,7 +138,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                                     {
                                         // Every element sharing the old unit id, including the
                                         // unit itself, takes the new unit id from the key.
-                                        id.Id.UnitId = (string)(object)((KeyValuePair<IValue, object>)valuePair).Key.Value;
+                                        id.Id.UnitId = (string)valuePair.Key.Value;
                                         if (id.Element.Properties.Contains("UNITNAME"))
                                         {
                                             id.Element.Properties.GetValue("UNITNAME").SetValue(id.Id.UnitId);

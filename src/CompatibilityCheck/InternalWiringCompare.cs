@@ -46,8 +46,7 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
 
             foreach (ISignal signalConnected in referenceSignal.Connected)
             {
-                ISignal outer = signalConnected;
-                var foundSignal = Array.Find(compareSignal.Connected, signal => outer.Pin == signal.Pin);
+                var foundSignal = Array.Find(compareSignal.Connected, signal => signalConnected.Pin == signal.Pin);
                 if (null == foundSignal)
                 {
                     missingConnectedSignals.Add(signalConnected);
@@ -60,16 +59,14 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck
 
             foreach (ISignal signalConnected in compareSignal.Connected)
             {
-                ISignal outer = signalConnected;
-                var foundSignal = Array.Find(referenceSignal.Connected, signal => outer.Pin == signal.Pin);
+                var foundSignal = Array.Find(referenceSignal.Connected, signal => signalConnected.Pin == signal.Pin);
                 if (null != foundSignal)
                 {
                     addedConnectedSignals.Remove(signalConnected);
                 }
             }
 
-            WiringResult result = new WiringResult(identicalConnectedSignals, missingConnectedSignals, addedConnectedSignals);
-            return result;
+            return new WiringResult(identicalConnectedSignals, missingConnectedSignals, addedConnectedSignals);
         }
 
         private static void CompareConnected(ISignal referenceSignal, ISignal compareSignal, ISignalDiff result)

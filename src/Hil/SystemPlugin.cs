@@ -20,10 +20,8 @@ namespace torneTec.HostCoreServer.HWSystem.Hil
         {
             // Created by type name at run time, so no compile-time reference to the inventory
             // assembly is needed.
-            var inventoryInterface =
-                AssemblyLoad.AssemblyLoader.CreateObject<IInventoryReader>(
+            return AssemblyLoad.AssemblyLoader.CreateObject<IInventoryReader>(
                     "torneTec.HostCoreServer.HWSystem.Hil.Inventory.InventoryReader", new object[0]);
-            return inventoryInterface;
         }
      }
 }

@@ -33,12 +33,9 @@ namespace torneTec.HostCoreServer.HWSystem.CompatibilityCheck.Output
 		public static void Print(ISignalResult signal)
 		{
 			Console.WriteLine(string.Format("Connector pins for signal {0}", signal.Name));
-			var message = "Identical connector pins";
-			WriteDifferences(signal.Identical, message);
-			message = "Missing connector pins";
-			WriteDifferences(signal.Missing, message);
-			message = "New connector pins";
-			WriteDifferences(signal.Added, message);
+			WriteDifferences(signal.Identical, "Identical connector pins");
+			WriteDifferences(signal.Missing, "Missing connector pins");
+			WriteDifferences(signal.Added, "New connector pins");
 		}
 
 		private static void WriteDifferences(IEnumerable<string> pins, string message)

@@ -35,8 +35,7 @@ namespace torneTec.HostCoreServer.HWSystem.HWLib.SmartHil
     {
       // A new list is returned on each call, so callers may change it without affecting the
       // inventory.
-      var hardwareObjects = new List<IHardwareObject>(inventory.GetAllObjects());
-      return hardwareObjects;
+      return new List<IHardwareObject>(inventory.GetAllObjects());
     }
 
     public IList<IHardwareObject> GetObjectByDsNumber(uint dsNumber)

@@ -216,8 +216,7 @@ namespace torneTec.HostCoreServer.HWSystem.HWLib.SmartHil
       {
         // Drops the "DS" prefix. For example, "xDS2680y.ibin" gives "2680". Only the first match
         // counts.
-        string readString = Regex.Match(fileNameWithoutPath).Value.Substring(2);
-        dsnumber = readString;
+        dsnumber = m.Value.Substring(2);
       }
 
       return dsnumber;
@@ -225,9 +224,7 @@ namespace torneTec.HostCoreServer.HWSystem.HWLib.SmartHil
 
     private static string GetFileForDsNumber(string dsNumber)
     {
-      string result;
-
-      result = null;
+      string result = null;
       foreach (KeyValuePair<string, string> pair in availableItems.Where(pair => pair.Key == dsNumber))
       {
         result = pair.Value;

@@ -141,8 +141,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 			}
 			if (child.ModuleType == "IONode")
 			{
-				var connectorId = CopyId(result);
-				result = connectorId;
+				result = CopyId(result);
 			}
 			return result;
 		}

@@ -96,8 +96,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Browser
 			{
 				// Re-wraps the parent as a SmartHilId so callers get the same type for IONode
 				// parents.
-				var connectorId = CopyId(result);
-				result = connectorId;
+				result = CopyId(result);
 			}
 			return result;
 		}

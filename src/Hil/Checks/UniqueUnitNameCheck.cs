@@ -41,8 +41,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Checks
             // scan.
             if (null != unitname || null != rackname)
             {
-                Func<Change, string, string> nameUpdate = GetUpdateName;
-                return CheckDuplicates(unitname, rackname, nameUpdate);
+                return CheckDuplicates(unitname, rackname, GetUpdateName);
             }
             return new ValidationResult();
         }
@@ -79,12 +78,11 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Checks
             // One main error plus one error per rack and unit pair that occurs more than once.
             if (0 != list.Count())
             {
-                bool result = false;
 
                 ErrorMessage[] errors = {
                     new ErrorMessage(Message.DuplicateUnitNameMain)};
 
-                return new ValidationResult(result,
+                return new ValidationResult(false,
                                             errors.Union(list.Select(x => new ErrorMessage(
                                 Message.UnitNameSingles.Replace("${unitname}",
                                 x.Key.UnitId).
@@ -132,12 +130,11 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Checks
 
             if (0 != list.Count())
             {
-                bool result = false;
 
                 ErrorMessage[] errors = {
                     new ErrorMessage(Message.DuplicateUnitNameMain)};
 
-                return new ValidationResult(result, errors.Union(list.Select(x => new ErrorMessage(
+                return new ValidationResult(false, errors.Union(list.Select(x => new ErrorMessage(
                                 Message.UnitNameSingles.Replace("${unitname}",
                                 x.UnitId).
                                 Replace("${rackname}", x.RackId)))).Cast<BaseMessage>());

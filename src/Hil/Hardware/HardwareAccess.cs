@@ -242,10 +242,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 			foreach (var arg in args)
 			{
 				var hilHardwareDescription = (IHilHardwareDescription)arg.HardwareDescription;
-				var address = hilHardwareDescription.Address;
-				var value = arg.Value;
-
-				WriteParameterValue(session, restriction, address, value, hilHardwareDescription.DataType);
+				WriteParameterValue(session, restriction, hilHardwareDescription.Address, arg.Value, hilHardwareDescription.DataType);
 				// Each commit address is applied only once, and only after every value in the
 				// event has been written.
 				if (!itemsToCommit.Contains(hilHardwareDescription.CommitAddress))
@@ -440,8 +437,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
             var hilHardwareDescription = memory as IHilHardwareDescription;
             if (hilHardwareDescription != null)
             {
-                string address = hilHardwareDescription.Address;
-                WriteParameterValue(session, restriction, address, hilHardwareDescription.Value, hilHardwareDescription.DataType);
+                WriteParameterValue(session, restriction, hilHardwareDescription.Address, hilHardwareDescription.Value, hilHardwareDescription.DataType);
                 deviceHandle.InventoryControl.ApplyParameter(session, restriction, hilHardwareDescription.CommitAddress);
             }
         }
@@ -613,10 +609,8 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Hardware
 				foreach (INode node in newNode.Nodes)
 				{
 					INode oldChild;
-					bool result = oldNode.TryGetNode(node.Name, out oldChild);
-
 					// Only update existing Node
-					if (result)
+					if (oldNode.TryGetNode(node.Name, out oldChild))
 					{
 						Update(oldChild, node);
 					}

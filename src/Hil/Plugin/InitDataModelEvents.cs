@@ -22,8 +22,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
 			// Hooks the enabled values so later edits toggle read-only state.
 			DS2907ChannelTask.IterateEnabledValue(root, AddEvents);
 
-			var components = root.Components;
-			var channels = components.SelectMany(comp => comp.Channels);
+			var channels = root.Components.SelectMany(comp => comp.Channels);
 
 			foreach (var channel in channels)
 			{

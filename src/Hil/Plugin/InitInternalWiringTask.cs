@@ -183,8 +183,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
                     // A harness is chosen by file name without extension, not by its "#Name:"
                     // text, so both must agree for a selection to be written.
                     if (Path.GetFileNameWithoutExtension(file) == wiring){
-                        var ret = WriteWiring(value, file);
-                        if (ret){
+                        if (WriteWiring(value, file)){
                            RecalculateRouting();
                         }
                     }  

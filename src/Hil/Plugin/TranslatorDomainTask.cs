@@ -75,9 +75,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Plugin
             if (!Properties.Contains(TranslatorDomainTask.Path)) //Only add if not exists
             {
                 // Domain is "DS" followed by the number, e.g. 5 gives "DS5" and 0 gives "DS0".
-                var domain = "DS"+dsNumber;
-
-                Properties.AddOrUpdateValue(Path, domain);
+                Properties.AddOrUpdateValue(Path, "DS"+dsNumber);
             }
         }
 

@@ -63,10 +63,10 @@ namespace torneTec.HostCoreServer.HWSystem.HWLib.SmartHil
           // A file is kept unless its name contains every entry of MismatchPattern.
           if (Array.Exists(MismatchPattern, item => !file.Contains(item)))
           {
-            string info = GetDsNumber(file);
+            string dsNumber = GetDsNumber(file);
             // Files without a DSnnnn name are still indexed, under an empty key. Several files can
             // share one key.
-            availableItems.Add(new KeyValuePair<string, string>(info, file));
+            availableItems.Add(new KeyValuePair<string, string>(dsNumber, file));
           }
         }
       }

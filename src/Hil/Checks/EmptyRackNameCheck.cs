@@ -1,4 +1,4 @@
-using HHI = torneTec.HostCoreServer.HWSystem.Hil.Inventory.Resources.TypeATopology;
+using TypeATopology = torneTec.HostCoreServer.HWSystem.Hil.Inventory.Resources.TypeATopology;
 
 namespace torneTec.HostCoreServer.HWSystem.Hil.Checks
 {
@@ -9,7 +9,7 @@ namespace torneTec.HostCoreServer.HWSystem.Hil.Checks
     {
         protected override string DisplayName
         {
-            get { return HHI.Name_RACKNAME; }
+            get { return TypeATopology.Name_RACKNAME; }
         }
 
         protected override string Path

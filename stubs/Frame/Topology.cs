@@ -122,13 +122,13 @@ namespace torneTec.HostCoreServer.HWSystem.Frame
             elements.RemoveAll(e => e.ModulePosition.Equals(position));
         }
 
+        /// <summary>The plug-in loader found for each system name, so that the loaded assemblies are searched once.</summary>
+        private static readonly Dictionary<string, Type> LoaderTypes = new Dictionary<string, Type>();
+
         /// <summary>
         /// Asks the plug-in loader registered for the system for the object's tasks, fills their
         /// parameters and executes those with the given full name.
         /// </summary>
-        /// <summary>The plug-in loader found for each system name, so that the loaded assemblies are searched once.</summary>
-        private static readonly Dictionary<string, Type> LoaderTypes = new Dictionary<string, Type>();
-
         internal static void RunTasks(HardwareObject element, string name)
         {
             var system = (element.HWTopology as Topology)?.System ?? element.ModulePosition.Type;
